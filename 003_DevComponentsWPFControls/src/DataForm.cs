@@ -1,0 +1,1210 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.ComponentModel;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
+using System.Windows;
+using System.Windows.Automation.Peers;
+using System.Windows.Controls;
+using System.Windows.Data;
+using System.Windows.Input;
+using System.Windows.Threading;
+
+namespace DevComponents.WPF.Controls
+{
+    /// <summary>
+    /// The <see cref="DataForm"/> control allows users to edit data values in a grid.
+    /// </summary>
+    [DesignTimeVisible(true)]
+    public class DataForm: ItemsControl
+    {
+        #region Events
+
+        #region AutoGenerating
+
+        /// <summary>
+        /// Identifies the <see cref="AutoGeneratingField "/> routed event.
+        /// </summary>
+        public static readonly RoutedEvent AutoGeneratingFieldEvent = EventManager.RegisterRoutedEvent("AutoGeneratingField", RoutingStrategy.Bubble, typeof(AutoGeneratingFieldEventHandler), typeof(DataForm));
+
+        /// <summary>
+        /// Occurs when a field is added to the <see cref="DataForm"/> and its properties are
+        /// automatically being generated.
+        /// </summary>
+        public event AutoGeneratingFieldEventHandler AutoGeneratingField
+        {
+            add { AddHandler(AutoGeneratingFieldEvent, value); }
+            remove { RemoveHandler(AutoGeneratingFieldEvent, value); }
+        }
+
+        #endregion
+
+        #region DataChanged
+
+        /// <summary>
+        /// Identifies the <see cref="DataForm.DataChanged" /> routed event.
+        /// </summary>
+        public static readonly RoutedEvent DataChangedEvent = EventManager.RegisterRoutedEvent("DataChanged", RoutingStrategy.Bubble, typeof(RoutedPropertyChangedEventHandler<object>), typeof(DataForm));
+
+        /// <summary>
+        /// Occurs when the destination data field loses input focus and the edited value is different from the original value.
+        /// </summary>
+        public event RoutedPropertyChangedEventHandler<object> DataChanged
+        {
+            add { AddHandler(DataChangedEvent, value); }
+            remove { RemoveHandler(DataChangedEvent, value); }
+        }
+
+        #endregion
+
+        #endregion
+
+        #region Constructor
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="DataForm"/> class.
+        /// </summary>
+        public DataForm()
+        {
+            MaxSubFieldDepth = 1;
+
+            AddHandler(DataFormField.ValueChangedEvent, new RoutedPropertyChangedEventHandler<object>(HandleDataFieldValueChanged));
+            AddHandler(Validation.ErrorEvent, new EventHandler<ValidationErrorEventArgs>(HandleValidationErrorEvent));
+
+            RoutedEventHandler handler = null;
+            // The handler unhooks itself on its first run, so this setup happens only on the first
+            // Loaded event. Later unload and reload cycles do not generate fields again or create
+            // a new Data object.
+            handler = (a, b) =>
+            {
+                Loaded -= handler;
+
+                // If there's data, generate fields based upon its properties.
+                if (Data != null)
+                {
+                    // If there are no fields generated, do it now.
+                    if (!HasItems)
+                        AutoGenerateFields(true);
+
+                    // Otherwise re-call on existing fields to cause header column width
+                    // to update on initial load
+                    else
+                        DataFormField.EnsureHeaderColumnWidths(GetFields(false).ToList(), null);
+
+                    // Queue validation so the control can finish rendering items first
+                    Dispatcher.BeginInvoke(new Action<bool>(Validate), DispatcherPriority.ContextIdle, false);
+                }
+
+                // We have no data, yet we have a type.  Attempt to create a parameterless constructor impl
+                else if (DataType != null)
+                {
+                    // Only a public parameterless constructor is looked up. If the type has none,
+                    // Data stays null and no fields are generated.
+                    var ctor = DataType.GetConstructor(Type.EmptyTypes);
+                    if (ctor != null)
+                        Data = ctor.Invoke(null);
+                }
+            };
+            Loaded += handler;
+        }
+
+        #endregion
+
+        #region Properties
+
+        /// <summary>
+        /// Gets or sets the maximum recursion depth used when generating fields for object data.
+        /// </summary>
+        /// <value>The maximum recursion depth used when generating fields for object data.</value>
+        public int MaxSubFieldDepth { get; set; }
+
+        /// <summary>
+        ///     A value indicating whether fields of this <see cref="DataForm"/> have been
+        ///     auto generated.
+        /// </summary>
+        protected bool AreFieldsAutoGenerated { get; private set; }
+
+        #region CommitChanges Property
+
+        /// <summary>
+        /// Turning this on writes every field's pending changes to the data straight away. Turning
+        /// it off does nothing to values that are already pending.
+        /// </summary>
+        public static readonly DependencyProperty CommitChangesProperty = DependencyProperty.Register("CommitChanges", typeof(bool), typeof(DataForm), new PropertyMetadata(false, (s, e) => ((DataForm)s).HandleCommitChangesChanged((bool)e.NewValue)));
+
+        /// <summary>
+        /// A value indicating whether changes should automatically be committed
+        /// to the original data source.
+        /// </summary>
+        public bool CommitChanges
+        {
+            get { return (bool)GetValue(CommitChangesProperty); }
+            set { SetValue(CommitChangesProperty, value); }
+        }
+
+        #endregion
+
+        #region Data Property
+
+        /// <summary>
+        /// Identifies the <see cref="Data"/> dependency property.
+        /// </summary>
+        public static readonly DependencyProperty DataProperty = DependencyProperty.Register("Data", typeof(object), typeof(DataForm), new UIPropertyMetadata(null, (s, e) => ((DataForm)s).HandleDataChanged(e.OldValue, e.NewValue)));
+
+        /// <summary>
+        /// Gets or sets the object who's properties are to be edited.
+        /// </summary>
+        /// <value>The object who's properties are to be edited.</value>
+        [Browsable(true), Description("The object who's properties are to be edited."), Category("Common")]
+        public object Data
+        {
+            get { return this.GetValue(DataProperty); }
+            // SetCurrentValue changes the value without replacing a binding that a caller set on
+            // Data, so Data keeps updating from its source.
+            set { this.SetCurrentValue(DataProperty, value); }
+        }
+
+        #endregion
+
+        #region DataType Property
+
+        /// <summary>
+        /// Identifies the <see cref="DataType"/> dependency property.
+        /// </summary>
+        public static readonly DependencyProperty DataTypeProperty = DependencyProperty.Register("DataType", typeof(Type), typeof(DataForm), new UIPropertyMetadata(null));
+
+        /// <summary>
+        /// Gets or sets the <see cref="Type"/> of the <see cref="Data"/> to edit.
+        /// </summary>
+        /// <value>The <see cref="Type"/> of the <see cref="Data"/> to edit.</value>
+        [Browsable(true), Description("The Type of the data to edit."), Category("Common")]
+        public Type DataType
+        {
+            get { return (Type)this.GetValue(DataTypeProperty); }
+            // SetCurrentValue is used here for the same reason as on Data. HandleDataChanged
+            // writes this property itself and must not break a binding on it.
+            set { this.SetCurrentValue(DataTypeProperty, value); }
+        }
+
+        #endregion
+
+        #region HasError Property
+
+        /// <summary>
+        /// The key is private, so only this class can set HasError. Outside code can only read it.
+        /// </summary>
+        private static readonly DependencyPropertyKey _HasErrorPropertyKey = DependencyProperty.RegisterReadOnly("HasError", typeof(bool), typeof(DataForm), new UIPropertyMetadata(false));
+
+        /// <summary>
+        /// Identifies the <see cref="HasError"/> dependency property.
+        /// </summary>
+        public static readonly DependencyProperty HasErrorProperty = _HasErrorPropertyKey.DependencyProperty;
+
+        /// <summary>
+        /// Gets a value indicating whether or not this instance has errors.
+        /// </summary>
+        /// <value>A value indicating whether or not this instance has 
+        /// <see cref="DataForm.ValidationRules"/> or <see cref="DataFormField"/> errors.</value>
+        [Browsable(false)]
+        public bool HasError
+        {
+            get { return (bool) this.GetValue(HasErrorProperty); }
+            private set { this.SetValue(_HasErrorPropertyKey, value); }
+        }
+
+        #endregion
+
+        #region IsLocked dependency property
+        /// <summary>
+        /// Identifies the <see cref="IsLocked"/> dependency property.
+        /// </summary>
+        public static readonly DependencyProperty IsLockedProperty = DependencyProperty.Register("IsLocked", typeof(bool), typeof(DataForm), new PropertyMetadata(false));
+
+        /// <summary>
+        ///  Gets or sets if the DataForm cannot be modified by the user.
+        /// </summary>
+        /// <value>A value indicating whether or not this instance of 
+        /// <see cref="DataForm"/> can be modified by the user.</value>
+        public bool IsLocked
+        {
+            get { return (bool)GetValue(IsLockedProperty); }
+            set { SetValue(IsLockedProperty, value); }
+        }
+        #endregion
+
+        #region ShowReadOnlyFields Property
+
+        /// <summary>
+        /// Identifies the <see cref="ShowReadOnlyFields"/> dependency property.
+        /// </summary>
+        public static readonly DependencyProperty ShowReadOnlyFieldsProperty = DependencyProperty.Register("ShowReadOnlyFields", typeof(bool), typeof(DataForm), new PropertyMetadata(false, (s, e) => ((DataForm)s).HandleShowReadOnlyFieldsChanged((bool)e.NewValue)));
+
+        /// <summary>
+        ///  Gets or sets a value indicating whether read-only fields should be shown when generating fields.
+        /// </summary>
+        /// <value>
+        /// A value indicating whether read-only fields should be shown when generating fields. The default is false.
+        /// </value>
+        public bool ShowReadOnlyFields
+        {
+            get { return (bool)GetValue(ShowReadOnlyFieldsProperty); }
+            set { SetValue(ShowReadOnlyFieldsProperty, value); }
+        }
+
+        #endregion
+
+        #region ShowSubFields Property
+
+        /// <summary>
+        /// Identifies the <see cref="ShowSubFields"/> dependency property.
+        /// </summary>
+        public static readonly DependencyProperty ShowSubFieldsProperty = DependencyProperty.Register("ShowSubFields", typeof(bool), typeof(DataForm), new PropertyMetadata(false, (s, e) => ((DataForm)s).HandleShowSubFieldsChanged((bool)e.NewValue)));
+
+        /// <summary>
+        ///  Gets or sets a value indicating whether sub-field details should be shown when generating fields.
+        /// </summary>
+        /// <value>
+        /// A value indicating whether sub-field details should be shown when generating fields. The default is false.
+        /// </value>
+        public bool ShowSubFields
+        {
+            get { return (bool)GetValue(ShowSubFieldsProperty); }
+            set { SetValue(ShowSubFieldsProperty, value); }
+        }
+
+        #endregion
+
+        #region Sorting Property
+
+        /// <summary>
+        /// Identifies the <see cref="Sorting"/> dependency property.
+        /// </summary>
+        public static readonly DependencyProperty SortingProperty = DependencyProperty.Register("Sorting", typeof(PropertySorting), typeof(DataForm), new PropertyMetadata(PropertySorting.Unsorted, (s, e) => ((DataForm)s).HandleSortingChanged((PropertySorting)e.NewValue)));
+
+        /// <summary>
+        /// Gets or sets a value indicating how fields are sorted.
+        /// </summary>
+        /// <value>A value indicating how fields are sorted.</value>
+        public PropertySorting Sorting
+        {
+            get { return (PropertySorting)GetValue(SortingProperty); }
+            set { SetValue(SortingProperty, value); }
+        }
+
+        #endregion
+
+        #region ValidationRules Property
+
+        /// <summary>
+        /// Identifies the <see cref="ValidationRules"/> dependency property.
+        /// </summary>
+        public static readonly DependencyProperty ValidationRulesProperty = DependencyProperty.Register("ValidationRules", typeof(IEnumerable<ValidationRule>), typeof(DataForm), new FrameworkPropertyMetadata());
+
+        /// <summary>
+        /// Gets or sets the validation rules to apply to the <see cref="DataForm"/>.
+        /// </summary>
+        /// <value>The validation rules to apply to the <see cref="DataForm"/>.</value>
+        public IEnumerable<ValidationRule> ValidationRules
+        {
+            get { return (IEnumerable<ValidationRule>)GetValue(ValidationRulesProperty); }
+            set { SetValue(ValidationRulesProperty, value); }
+        }
+
+        #endregion
+
+        #endregion
+
+        #region Overrides
+
+        static DataForm()
+        {
+            // This makes the control look up its default style under the DataForm type instead of
+            // ItemsControl.
+            FrameworkElement.DefaultStyleKeyProperty.OverrideMetadata(typeof(DataForm), new FrameworkPropertyMetadata(typeof(DataForm)));
+        }
+        
+        #region Layout
+
+        protected override Size MeasureOverride(Size constraint)
+        {
+            Size calculated = base.MeasureOverride(constraint);
+
+            // This runs after the base measure so that the item containers already exist.
+            // Otherwise GetFields would return nothing and the header widths would not be aligned.
+            DataFormField.EnsureHeaderColumnWidths(GetFields(false).ToList(), null);
+
+            return calculated;
+        }
+        #endregion
+
+        #region Items
+
+        protected override bool IsItemItsOwnContainerOverride(object item)
+        {
+            // Items that are already UIElements are used as they are. Any other item, such as a
+            // generated descriptor, is wrapped in a new DataFormField.
+            return item is UIElement;
+        }
+
+        protected override DependencyObject GetContainerForItemOverride()
+        {
+            // This matches IsItemItsOwnContainerOverride: every non-UIElement item gets a
+            // DataFormField container.
+            return new DataFormField();
+        }
+
+        protected override void PrepareContainerForItemOverride(DependencyObject element, object item)
+        {
+            base.PrepareContainerForItemOverride(element, item);
+
+            // An item that is its own container may not be a DataFormField. In that case it gets
+            // the Data binding below but no ParentForm.
+            var field = element as DataFormField;
+            if (field != null)
+                field.ParentForm = this;
+
+            // We always listen to the current managed data.
+            BindingExtension.Bind(element, DataContextProperty, this, "Data", BindingMode.OneWay, null, null, UpdateSourceTrigger.Default, false, false, false, null);
+        }
+        #endregion
+
+        #region Focus
+
+        protected override void OnGotFocus(RoutedEventArgs e)
+        {
+            base.OnGotFocus(e);
+
+            // Focus that lands on a child, or on a form with no items, is left alone. Only focus
+            // that lands on the form itself is passed on.
+            if (e.OriginalSource != this || !HasItems)
+                return;
+
+            // If our data fields don't want to give up focus, give it to the first one.
+            // Other wise the scroll viewer, titles, etc. will try to grab it and
+            // tab focus gets very confused.
+            var field = (DataFormField)ItemContainerGenerator.ContainerFromIndex(0);
+            // ContainerFromIndex returns null until the first container has been generated. In
+            // that case focus stays on the form.
+            if (field != null)
+                field.Focus();
+        }
+
+        #endregion
+
+        #endregion
+
+        #region Methods
+
+        /// <summary>
+        ///     Clears pending changes and field error states for the specified
+        ///     <see cref="DataForm"/>.
+        /// </summary>
+        public void Reset()
+        {
+            // The deep walk also clears the pending changes of nested sub fields, not only
+            // top-level fields.
+            foreach (var df in GetFields(true))
+                df.ClearPendingChanges();
+        }
+
+        /// <summary>
+        /// Gets the top level data fields of this <see cref="DataForm"/>
+        /// and optionally deep searches sub-field collections.
+        /// </summary>
+        /// <param name="deep">
+        ///     true, (i.e. recurse) and return sub fields and their sub fields; otherwise false.  
+        /// </param>
+        /// <returns>
+        /// A list of <see cref="DataFormField"/> is this <see cref="DataForm"/>.
+        /// </returns>
+        public IEnumerable<DataFormField> GetFields(bool deep)
+        {
+            // Only containers that have been generated are returned. Items whose container does
+            // not exist yet are skipped silently.
+            foreach (object item in Items)
+            {
+                var field = ItemContainerGenerator.ContainerFromItem(item) as DataFormField;
+
+                if (field != null)
+                {
+                    // In a deep walk, a field's sub fields come out before the field itself, so
+                    // children always come before their parent.
+                    if (deep && field.HasItems)
+                    {
+                        foreach (var subField in field.GetSubFields(true))
+                            yield return subField;
+                    }
+                    yield return field;
+                }
+            }
+        }
+
+        #endregion
+
+        #region Virtuals
+
+        /// <summary>
+        /// Raises the <see cref="AutoGeneratingField"/> event.
+        /// </summary>
+        /// <param name="args">
+        /// The <see cref="AutoGeneratingFieldEventArgs "/> instance containing the event data.
+        /// </param>
+        protected virtual void OnAutoGeneratingField(AutoGeneratingFieldEventArgs args)
+        {
+            RaiseEvent(args);
+        }
+
+        /// <summary>
+        /// Raises the <see cref="DataChanged"/> event.
+        /// </summary>
+        /// <param name="oldData">The old data value.</param>
+        /// <param name="newData">The new data value.</param>
+        protected virtual void OnDataChanged(object oldData, object newData)
+        {
+            RaiseEvent(new RoutedPropertyChangedEventArgs<object>(oldData, newData) { RoutedEvent = DataChangedEvent });
+        }
+        #endregion
+
+        #region Internal Methods
+
+        /// <summary>
+        /// Moves focus to the next field sibling.
+        /// </summary>
+        /// <param name="current">Relative to.</param>
+        /// <returns>
+        /// True if focus was successfully moved to the sibling; otherwise false.
+        /// </returns>
+        internal bool NavigateNext(DataFormField current, NavigationDirection direction, KeyboardNavigationMode mode)
+        {
+            // No support for horizontal navigation.
+            if (direction == NavigationDirection.Left || direction == NavigationDirection.Right)
+                return false;
+
+            // The loop climbs the parent chain until some level has a sibling in the requested
+            // direction. nextIndex then holds that sibling's index within field.ParentField.
+            var field = current;
+            var nextIndex = -1;
+            // A field with no ParentField ends the loop straight away. The check below then
+            // returns false, so moving between fields at this level is left to normal keyboard
+            // navigation.
+            while (field.ParentField != null)
+            {
+                // DOWN -> 
+                if (direction == NavigationDirection.Down)
+                {
+                    nextIndex = 1 + field.ParentField.ItemContainerGenerator.IndexFromContainer(field);
+                    // For example, if the parent has 3 items and this field is at index 2,
+                    // nextIndex is 3. That is out of range, so the search moves up one level.
+                    if (nextIndex < field.ParentField.Items.Count)
+                        break;
+
+                    else
+                        // Loop up again so our parent can find the next field at
+                        // our level.
+                        field = field.ParentField;
+                }
+
+                // UP ->
+                else
+                {
+                    // Go to the previous item in our grid.
+                    nextIndex = -1 + field.ParentField.ItemContainerGenerator.IndexFromContainer(field);
+                    // At index 0, nextIndex is -1, so the search continues from the parent field.
+                    if (nextIndex >= 0)
+                        break;
+
+                    // We're at the top of our container again so we need to loop up.
+                    else
+                        field = field.ParentField;
+                }
+            }
+
+            // We haven't rendered the containers that we're trying to assign focus to so we need to look at our parent
+            // to figure out in which direction to go get the container.
+            if (field.ParentField != null)
+            {
+                // The neighbour's container may not be generated yet, for example when it is
+                // scrolled out of view. In that case navigation reports failure instead of
+                // guessing.
+                var nextField = (DataFormField)field.ParentField.ItemContainerGenerator.ContainerFromIndex(nextIndex);
+                if (nextField == null)
+                    return false;
+
+                // We have items and we're expanded so we need to hop over and put focus on the appropriate next item.
+                if (nextField.IsExpanded && nextField.Items.Count > 0)
+                {
+                    // Moving down into an expanded group lands on its first child. Moving up lands
+                    // on its last child, which matches the visual order.
+                    if (direction == NavigationDirection.Down)
+                        nextField = (DataFormField)nextField.ItemContainerGenerator.ContainerFromIndex(0);
+
+                    else
+                        nextField = (DataFormField)nextField.ItemContainerGenerator.ContainerFromIndex(nextField.Items.Count - 1);
+                }
+
+                // Item is disabled so we should try to find a different one.
+                if (nextField.IsReadOnly)
+                    return NavigateNext(nextField, direction, mode);
+
+                // Due to layout issues we might not be able to put focus here.  Try asynchronously.
+                if (!nextField.Focus())
+                    Dispatcher.BeginInvoke(new Func<bool>(nextField.Focus), DispatcherPriority.ContextIdle);
+
+                // Fix some issues when not in cell editing and we need to push one focus item down.
+                else if (nextField.HasItems &&
+                         !nextField.IsExpanded &&
+                         nextField.EditorSettings != null &&
+                         !nextField.EditorSettings.IsInCellEditingEnabled)
+                    nextField.MoveFocus(new TraversalRequest(FocusNavigationDirection.Down));
+
+                return true;
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// Ensures descriptions in <paramref name="items"/> are sorted according to
+        /// specified <paramref name="sorting"/>.
+        /// </summary>
+        /// <param name="sorting">
+        ///     The sorting.
+        /// </param>
+        /// <param name="items">
+        /// The items.
+        /// </param>
+        internal static void EnsureSort(PropertySorting sorting, ItemCollection items)
+        {
+            // Existing sort descriptions are always cleared first, so Unsorted falls back to
+            // insertion order.
+            items.SortDescriptions.Clear();
+
+            // Determine what to sort on
+            string sortPath;
+            // Only the first item decides the sort path. Descriptor items sort by SortString; any
+            // other item, including UIElement fields, sorts by Header. A mixed collection is
+            // sorted by the path of its first item.
+            if (items.Count > 0 && items[0] is DataFormFieldDescriptor)
+                sortPath = "SortString";
+
+            else
+                sortPath = "Header";
+
+            // Sort 
+            SortDescription? sorter;
+            switch (sorting)
+            {
+                case PropertySorting.Ascending:
+                    sorter = new SortDescription(sortPath, ListSortDirection.Ascending);
+                    break;
+
+                case PropertySorting.Descending:
+                    sorter = new SortDescription(sortPath, ListSortDirection.Descending);
+                    break;
+
+                default:
+                    sorter = null;
+                    break;
+            }
+
+            if (sorter != null)
+                items.SortDescriptions.Add(sorter.Value);
+        }
+
+        /// <summary>
+        /// Gets the property descriptors for the specified <paramref name="targetType"/>.
+        /// </summary>
+        /// <param name="targetType">The type to look.</param>
+        /// <param name="target">An instance of <paramref name="targetType"/>.</param>
+        /// <returns>The <see cref="PropertyDescriptorCollection"/> for <paramref name="targetType"/>.</returns>
+        internal static PropertyDescriptorCollection GetPropertyDescriptors(Type targetType, object target)
+        {
+            // Allow the value converter a chance to specify alias'd properties to edit.
+            if (target != null)
+            {
+                // An instance's converter can supply its own property set. This is checked only
+                // when there is an instance; with only a type, the type's plain properties are
+                // used.
+                var converter = TypeDescriptor.GetConverter(target);
+                if (converter.GetPropertiesSupported())
+                    return converter.GetProperties(target);
+            }
+            return TypeDescriptor.GetProperties(targetType);
+        }
+        #endregion
+
+        #region Private Methods
+        #region Handlers
+
+        /// <summary>
+        /// Handles <see cref="Data"/> changing.
+        /// </summary>
+        /// <param name="oldData">The old data value.</param>
+        /// <param name="newData">The new data value.</param>
+        private void HandleDataChanged(object oldData, object newData)
+        {
+            /* If the type of the new data has changed, update our cached type. */
+            Type cachedType = DataType;
+            // A null Data never changes DataType, so the last known type is kept.
+            Type newType = (newData != null) ? newData.GetType() : null;
+
+            // If the cached type isn't a base from our new data, OR
+            // our cached type is null.
+            
+            bool hasTypeChanged =
+                newType != null &&
+                (cachedType == null ||
+                !cachedType.IsAssignableFrom(newType));
+
+            // DataType is replaced only when the new data is not assignable to it. For example, if
+            // DataType is Base and Derived data is assigned, DataType stays Base and no fields are
+            // regenerated.
+            if (hasTypeChanged)
+                DataType = newType;
+
+            // We don't need to do dynamic field regeneration so let's try to bail.
+            if (!IsLoaded)
+                return;
+
+            /* If our data has changed and we're using auto field generation, we need to refresh our fields. */
+
+            bool hasNoItemsOrIsAutoGenerated = 
+                hasTypeChanged &&
+                (!HasItems || AreFieldsAutoGenerated);
+
+            // Fields are rebuilt only when the type changed and the current fields are either
+            // missing or auto generated. Hand-made fields are never replaced here.
+            if (hasNoItemsOrIsAutoGenerated)
+                AutoGenerateFields(true);
+
+            // Queue validation so the control can finish rendering items first
+            Dispatcher.BeginInvoke(new Action<bool>(Validate), DispatcherPriority.ContextIdle, false);
+
+            // DataChanged is raised only after the control has loaded. Changes made before loading
+            // return early and raise nothing.
+            OnDataChanged(oldData, newData);
+        }
+
+        /// <summary>
+        /// Handles changes to <see cref="Sorting"/>.
+        /// </summary>
+        /// <param name="newSorting">The new setting value.</param>
+        private void HandleSortingChanged(PropertySorting newSorting)
+        {
+            if (!IsLoaded)
+                return;
+
+            // The top level and every nested items collection are sorted with the same setting.
+            EnsureSort(newSorting, Items);
+
+            foreach (var field in GetFields(true))
+            {
+                if (field.HasItems)
+                    EnsureSort(newSorting, field.Items);
+            }
+        }
+
+        /// <summary>
+        /// Handles changes to <see cref="ShowSubFields"/>.
+        /// </summary>
+        /// <param name="showSubFields">
+        ///     The new setting value.
+        /// </param>
+        private void HandleShowSubFieldsChanged(bool showSubFields)
+        {
+            if (!IsLoaded)
+                return;
+
+            // Regenerate auto generated fields to account for new show sub field value.
+            if (AreFieldsAutoGenerated)
+            {
+                // Fields are regenerated only when sub fields are switched on, to add the missing
+                // ones. Switching off keeps the descriptors and only hides them below.
+                if (showSubFields)
+                    AutoGenerateFields(false);
+            }
+
+            // Adjust visibility on fields with sub fields.
+            foreach (var field in GetFields(true))
+            {
+                // Only fields that own sub fields are affected. ShouldShowFieldWithSubFields still
+                // shows one when it can be edited as text.
+                if (field.HasItems)
+                    field.Visibility = ShouldShowFieldWithSubFields(field, showSubFields) ? Visibility.Visible : Visibility.Collapsed;
+            }
+        }
+
+        /// <summary>
+        /// Handles changes to <see cref="ShowReadOnlyFields"/>.
+        /// </summary>
+        /// <param name="showReadOnlyFields">
+        ///     The new setting value.
+        /// </param>
+        private void HandleShowReadOnlyFieldsChanged(bool showReadOnlyFields)
+        {
+            if (!IsLoaded)
+                return;
+
+            // Regenerate auto generated fields to account for new show read-only field value.
+            if (AreFieldsAutoGenerated)
+            {
+                // As with sub fields, regeneration happens only when read-only fields are switched
+                // on. Switching off collapses them.
+                if (showReadOnlyFields)
+                    AutoGenerateFields(false);
+            }
+
+            // Adjust visibility on read-only fields.
+            foreach (var field in GetFields(true))
+            {
+                if (field.IsReadOnly)
+                    field.Visibility = showReadOnlyFields ? Visibility.Visible : Visibility.Collapsed;
+            }
+        }
+
+        /// <summary>
+        /// Handles changes to <see cref="CommitChanges"/>.
+        /// </summary>
+        /// <param name="commitChanges">If set to true changes should be applied to the underlying data.</param>
+        private void HandleCommitChangesChanged(bool commitChanges)
+        {
+            if (!IsLoaded)
+                return;
+
+            // If the user specified to commit changes, and since the underlying data is not
+            // by reference (i.e. it could be a value type of some other unknown kind), we'll
+            // explicitly require all fields to commit their changes.
+            if (commitChanges)
+            {
+                // Every field, nested ones included, is told to commit. The data may be a value
+                // type, so changes made through a shared reference cannot be relied on.
+                foreach (var field in GetFields(true))
+                    field.CommitPendingChanges();
+            }
+        }
+
+        /// <summary>
+        /// Handles a <see cref="DataFormField.ValueChanged"/> event wrapped in a <see cref="RoutedPropertyChangedEventArgs{T}"/>.
+        /// </summary>
+        /// <param name="sender">
+        ///     Source of the event.
+        /// </param>
+        /// <param name="e">
+        ///     Routed property changed event information.
+        /// </param>
+        private void HandleDataFieldValueChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
+        {
+            // Every value change from any field runs a full validation pass.
+            Validate();
+        }
+
+        /// <summary>
+        /// Handles a <see cref="Validation.Error"/> event.
+        /// </summary>
+        /// <param name="sender">
+        ///     Source of the event.
+        /// </param>
+        /// <param name="e">
+        ///     Validation error event information.
+        /// </param>
+        private void HandleValidationErrorEvent(object sender, ValidationErrorEventArgs e)
+        {
+            // Bubbled up from self; no need to validate self.
+            if (e.OriginalSource == this)
+                return;
+
+            // When a child error is added, HasError is simply set. When an error is removed, the
+            // full check runs to see whether any errors remain.
+            Validate(e.Action == ValidationErrorEventAction.Added);
+        }
+
+        #endregion
+
+        #region Validation
+
+        /// <summary>
+        /// Validates this instance against <see cref="ValidationRules"/> and the <see cref="DataFormField"/>
+        /// children of this instance.
+        /// </summary>
+        /// <param name="fieldErrorAdded">
+        ///     true if a <see cref="DataFormField"/> had an error added.  
+        /// </param>
+        /// <remarks>
+        /// If we're waiting for a child field to have an error added so we
+        /// can all error events on the same cycle (constant async error bubbling from
+        /// the editors), we want to clear existing errors then wait for errors to be added.
+        /// </remarks>
+        private void Validate(bool fieldErrorAdded = false)
+        {
+            // A newly added field error only raises the flag. The form rules are not run again on
+            // that path.
+            if (fieldErrorAdded)
+            {
+                HasError = true;
+                return;
+            }
+
+            // Said us to mark ourselves as invalid ...
+            if (!ValidateDataForm())
+                HasError = true;
+
+            // Standard validate.
+            else
+            {
+                // Clear our :HasErrors; at the end of validation we can tell if there were any
+                // errors as well, so we shouldn't do more work than necessary.
+                if (HasError)
+                    HasError = GetFields(true).Any(f => f.HasError);
+            }
+        }
+
+        /// <summary>
+        /// Validates the data form.
+        /// </summary>
+        /// <returns>A value indicating whether or not the validation succeeded.</returns>
+        private bool ValidateDataForm()
+        {
+            var rules = ValidationRules;
+            // A null or empty rule set always passes.
+            if (rules == null || !rules.Any())
+                return true;
+
+            // Build a collection of proposed changes.
+            var pvc = new ProposedValueCollection(Data);
+            // Only dirty fields add proposed values, keyed by their PropertyPath. The rules
+            // therefore see the original Data together with just the edited values.
+            foreach (var df in GetFields(true))
+            {
+                if (df.IsDirty)
+                    pvc.Add(new ProposedPropertyValue(df.Value, df.PropertyPath));
+            }
+
+            bool hasErrors = false;
+            {
+                // Errors are attached to the binding on Data. If Data is not bound, the rules are
+                // skipped and the form counts as valid.
+                var bExpr = GetBindingExpression(DataProperty);
+                if (bExpr != null)
+                {
+                    // Validate against all rules.
+                    foreach (var rule in ValidationRules)
+                    {
+                        var result = rule.Validate(pvc, CultureInfo.CurrentUICulture);
+                        if (!result.IsValid)
+                        {
+                            // Each failing rule adds its own error, so several rules can mark the
+                            // form invalid at once.
+                            Validation.MarkInvalid(bExpr, new ValidationError(rule, bExpr) { ErrorContent = result.ErrorContent });
+                            hasErrors = true;
+                        }
+                    }
+
+                    // Count ourselves having previously had errors as well.
+                    if (!hasErrors && bExpr.HasError)
+                        Validation.ClearInvalid(bExpr);
+                }
+                return !hasErrors;
+            }
+        }
+        #endregion
+
+        #region Auto Generation
+
+        /// <summary>
+        /// Generates the fields representing the properties of the Data object.
+        /// </summary>
+        /// <param name="reset"> If set to <c>true</c>, clears the item
+        /// source (if one exists) of existing auto generated field items.</param>
+        /// <exception cref="InvalidOperationException">Thrown if there are existing
+        /// items in this container but were not auto generated.</exception>
+        private void AutoGenerateFields(bool reset)
+        {
+            // Auto generation never mixes with fields that were added by hand. Doing so throws
+            // instead.
+            if (HasItems && !AreFieldsAutoGenerated)
+                throw new InvalidOperationException("Cannot auto generate fields when existing fields are not auto generated.");
+
+            // Build up a list of targetted properties.
+            var source = ItemsSource as ObservableCollection<DataFormFieldDescriptor>;
+            // An ItemsSource of any other type is replaced here, not added to.
+            if (source == null)
+                ItemsSource = source = new ObservableCollection<DataFormFieldDescriptor>();
+
+            else if (reset && source.Count > 0)
+                source.Clear();
+
+            // Build up a new collection of field descriptors.
+            GetDefaultFieldDescriptors(source, Data, DataType, 0);
+
+            // We auto generated the fields.
+            AreFieldsAutoGenerated = true;
+        }
+
+        /// <summary>
+        /// Generates a <see cref="DataFormFieldDescriptor"/> instances and
+        /// appends it to the specified <paramref name="collection"/>.
+        /// </summary>
+        /// <param name="collection">
+        ///     The collection to append to.
+        /// </param>
+        /// <param name="propertyValue">
+        ///     The property value.
+        /// </param>
+        /// <param name="propertyType">
+        ///     Type of the property.
+        /// </param>
+        /// <param name="subFieldDepth">
+        ///     Depth of the sub field.
+        /// </param>
+        /// <param name="dataPath">
+        ///     (Optional) Data path prefix of the parent field.
+        /// </param>
+        private void GetDefaultFieldDescriptors(IList collection, object propertyValue, Type propertyType, int subFieldDepth, string dataPath = null)
+        {
+            // Sub fields are built only while depth is below MaxSubFieldDepth. With the default of
+            // 1, top-level properties (depth 0) get sub fields, but their children (depth 1) do
+            // not.
+            bool showSubFields = (ShowSubFields && MaxSubFieldDepth > subFieldDepth);
+            int subFieldOrder = 0;
+
+            // When an instance is present, its converter may decide which properties are listed.
+            foreach (PropertyDescriptor property in GetPropertyDescriptors(propertyType, propertyValue))
+            {
+                /* Never show property that are not browsable. */
+                if (!property.IsBrowsable)
+                    continue;
+
+                // If we're dealing with attached properties skip out.
+                DependencyPropertyDescriptor dpd = DependencyPropertyDescriptor.FromProperty(property);
+                // Attached dependency properties that TypeDescriptor reports for the instance are
+                // left out.
+                if (dpd != null && dpd.IsAttached)
+                    continue;
+
+                // Create descriptor.
+                var descriptor = GetDefaultFieldDescriptor(property, showSubFields, ShowReadOnlyFields);
+                if (descriptor == null)
+                    continue;
+
+                // Build data uri.
+                string fullDataPath = dataPath + property.Name;
+
+                // -- Handle recursive creation of sub fields.
+                if (descriptor.HasSubFields)
+                {
+                    // Children are read from the current value. A null parent value still produces
+                    // child descriptors, built from the property type alone.
+                    if (showSubFields)
+                        GetDefaultFieldDescriptors(descriptor.SubFields, propertyValue != null ? property.GetValue(propertyValue) : null, property.PropertyType, subFieldDepth + 1, fullDataPath + ".");
+                }
+
+                // Raise event, allowing consumers to cancel out field.
+                var args = new AutoGeneratingFieldEventArgs(descriptor, fullDataPath);
+                OnAutoGeneratingField(args);
+
+                // Defeat generation because we handled it.
+                if (args.Handled)
+                    continue;
+
+                // There are no items so we can just add it
+                if (subFieldOrder >= collection.Count)
+                    collection.Add(descriptor);
+
+                // Only insert the descriptor if it does NOT already exist (i.e. not updating it)
+                else
+                {
+                    // When regenerating without reset, a property is inserted at its position only
+                    // if no descriptor with that name exists yet. Existing descriptors keep their
+                    // state.
+                    if (!collection.Cast<DataFormFieldDescriptor>().Where(f => f.PropertyName == descriptor.PropertyName).HasItems())
+                        collection.Insert(subFieldOrder, descriptor);
+                }
+
+                // This is incremented for properties that already exist as well, so that later
+                // inserts land after them.
+                subFieldOrder++;
+            }
+        }
+
+        /// <summary>
+        /// Gets (or generates) a <see cref="DataFormFieldDescriptor"/> representing a given
+        /// <see cref="PropertyDescriptor"/>.
+        /// </summary>
+        /// <param name="property">The property to create a descriptor from.</param>
+        /// <param name="showSubFields">
+        /// If set to <c>true</c> and <paramref name="property"/> has sub fields, indicates
+        /// sub fields will be populated on the returned descriptor; otherwise they will not be.
+        /// </param>
+        /// <param name="showReadOnlyFields">
+        /// If set to <c>true</c> and <paramref name="property"/> is marked as ReadOnly, indicates
+        /// a field will be generated on the returned descriptor; otherwise not.
+        /// </param>
+        /// <returns>
+        /// A new <see cref="DataFormFieldDescriptor"/> for a <see cref="DataFormField" /> instance.
+        /// </returns>
+        private static DataFormFieldDescriptor GetDefaultFieldDescriptor(PropertyDescriptor property, bool showSubFields, bool showReadOnlyFields)
+        {
+            var settings = EditorSettingsFactory.GetSettings(property);
+
+            // Default all settings to "Return nothing".
+            bool shouldReturnDescriptor = false;
+
+            /* Should we treat this object as readonly? */
+
+            // Let the Property Grid Value Editor framework figure this one out for us.
+            bool isPropertyReadOnly = property.IsReadOnly && !TypeExtensions.IsList(property.PropertyType);
+
+            /* Should we show sub fields? */
+
+            var hasSubFields = false;
+            bool shouldHaveSubFields = ShouldHaveSubFieldsByDefault(property.PropertyType);
+            if (shouldHaveSubFields)
+            {
+                // A complex property is always returned when sub fields are shown. It is edited
+                // through its children, never in the cell.
+                if (showSubFields)
+                {
+                    shouldReturnDescriptor = true;
+                    hasSubFields = true;
+
+                    /* Fields with sub fields are never read-only, but are edited
+                       through their sub fields rather than in the cell. */
+                    isPropertyReadOnly = false;
+                    settings.IsInCellEditingEnabled = false;
+                }
+            }
+
+            /* Should we return this descriptor?  Perhaps not? */
+
+            // If we're not returning it, check if the property is not read-only or
+            // the user wants to see read-only properties.
+            if (!shouldReturnDescriptor)
+            {
+                // Read-only properties are dropped unless showReadOnlyFields is set.
+                shouldReturnDescriptor = (!isPropertyReadOnly ? true : showReadOnlyFields);
+                // If we're still going to return it, and it has sub fields, see
+                // if it has a value converter that we may use.
+                if (shouldReturnDescriptor)
+                {
+                    // A complex type shown without sub fields needs a string converter in the
+                    // right direction: to string for display when read-only, from string for
+                    // editing otherwise.
+                    if (shouldHaveSubFields && property.Converter != null)
+                        shouldReturnDescriptor = (property.IsReadOnly ?
+                            property.Converter.CanConvertTo(typeof(string)) :
+                            property.Converter.CanConvertFrom(typeof(string)));
+                }
+            }
+
+            return shouldReturnDescriptor ? new DataFormFieldDescriptor
+            {
+                HasSubFields = hasSubFields,
+                IsReadOnly = isPropertyReadOnly,
+                IsFieldWritable = !property.IsReadOnly,
+                EditorSettings = settings,
+                DisplayName = property.DisplayName,
+                PropertyName = property.Name,
+                PropertyType = property.PropertyType
+            } : null;
+        }
+
+        /// <summary>
+        ///     Determines if the specified type can have sub fields.
+        /// </summary>
+        /// <param name="type">
+        ///     The type.
+        /// </param>
+        /// <returns>
+        ///     A value indicating whether the specified type can 
+        ///     have sub fields.
+        /// </returns>
+        private static bool CanHaveSubFields(Type type)
+        {
+            // Strings, primitives and lists never get sub fields, and neither do types with no
+            // public properties.
+            bool can = (!type.IsPrimitive && type != typeof (string) && !TypeExtensions.IsList(type));
+            if (can)
+                can = (type.GetProperties().Length > 0);
+
+            return can;
+        }
+
+        /// <summary>
+        /// Determines if the specified type should have sub fields by default.
+        /// </summary>
+        /// <param name="type">
+        ///     The type.
+        /// </param>
+        /// <returns>
+        /// A value indicating whether the specified type should have 
+        /// sub fields by default.
+        /// </returns>
+        private static bool ShouldHaveSubFieldsByDefault(Type type)
+        {
+            if (!CanHaveSubFields(type))
+                return false;
+
+            var converter = TypeDescriptor.GetConverter(type);
+            // A type that converts both to and from string is edited as text by default. Sub
+            // fields are used only when one of the two directions is missing.
+            return (!converter.CanConvertTo(typeof(string)) ||
+                    !converter.CanConvertFrom(typeof(string)));
+        }
+
+        private static bool ShouldShowFieldWithSubFields(DataFormField field, bool showSubFields)
+        {
+            if (!showSubFields)
+            {
+                var settings = field.EditorSettings;
+                // With sub fields hidden, a parent field stays visible only if it has a text box
+                // or in-cell editor. Otherwise it would show nothing that can be edited.
+                if (settings != null && !settings.AlwaysShowTextBox && !settings.IsInCellEditingEnabled)
+                    return false;
+            }
+
+            return true;
+        }
+        #endregion
+        #endregion
+
+        /// <summary>
+        /// Provides data for the <see cref="AutoGeneratingField"/> event.
+        /// </summary>
+        public class AutoGeneratingFieldEventArgs : RoutedEventArgs
+        {
+            /// <summary>
+            /// Initializes a new instance of the <see cref="AutoGeneratingFieldEventArgs"/> class.
+            /// </summary>
+            /// <param name="fieldDescriptor">
+            /// The field descriptor that was generated.
+            /// </param>
+            /// <param name="fullDataPath">
+            /// The full data path to the field.
+            /// </param>
+            public AutoGeneratingFieldEventArgs(DataFormFieldDescriptor fieldDescriptor, string fullDataPath) : base(AutoGeneratingFieldEvent)
+            {
+                FieldDescriptor = fieldDescriptor;
+                FullDataPath = fullDataPath;
+            }
+
+            /// <summary>
+            /// Gets the <see cref="DataFormFieldDescriptor" /> that was generated for a data property.
+            /// </summary>
+            /// <returns>The <see cref="DataFormFieldDescriptor" /> that was generated for a data property.</returns>
+            public DataFormFieldDescriptor FieldDescriptor { get; private set; }
+
+            /// <summary>
+            /// Gets the data path to the field (supporting recursive object generation).
+            /// </summary>
+            /// <returns>The data property this field is binding to.</returns>
+            public string FullDataPath { get; private set; }
+        }
+
+        /// <summary>
+        /// Represents the method that handles the <see cref="AutoGeneratingField"/> event.
+        /// </summary>
+        public delegate void AutoGeneratingFieldEventHandler(object sender, AutoGeneratingColumnEventArgs e);
+    }
+}
