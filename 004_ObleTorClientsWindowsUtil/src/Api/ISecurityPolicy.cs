@@ -1,7 +1,6 @@
 namespace ObleTor.Clients.Windows.Util.Api
 {
     using System.Windows;
-    using ObleTor.Clients.Windows.Util.Nodes;
 
     /// <summary>
     /// Delegate for handling the <see cref="ISecurityPolicy.GlobalSecurityPolicyChanged"/> event.

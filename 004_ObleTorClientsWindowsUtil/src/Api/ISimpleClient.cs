@@ -4,9 +4,6 @@ namespace ObleTor.Clients.Windows.Util.Api
     using System.ComponentModel;
     using System.Windows;
     using ObleTor.Clients.Windows.Util.Api.UserActions;
-    using ObleTor.Clients.Windows.Util.Nodes;
-    using ObleTor.Clients.Windows.Util.Security;
-    using ObleTor.Clients.Windows.Util.SimpleClient;
 
     /// <summary>
     /// Delegate for handling request to show a modal dialog using <see cref="ISimpleClient.ShowDialog"/>.
