@@ -6,7 +6,6 @@ using System.Diagnostics;
 using System.Runtime.InteropServices;
 using System.Xml.Serialization;
 using Microsoft.Win32;
-using Util;
 using NLog;
 using NLog.Config;
 using NLog.Targets;

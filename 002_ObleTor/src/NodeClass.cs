@@ -1,7 +1,6 @@
 using System.Runtime.InteropServices;
 using System.Runtime.CompilerServices;
 using ObleTor.Clients.Windows.Util.Api;
-using ObleTor.Clients.Windows.Util.Logging;
 
 /// <summary>A sequentially laid out defined class</summary>
 [StructLayout(LayoutKind.Sequential, Size=24)]

@@ -2,7 +2,7 @@ using System;
 
 using ObleTor.Clients.Windows.Util.Api;
 
-class TimerManager : IDisposable {
+partial class TimerManager : IDisposable {
     private System.Threading.Timer timer;
     private TimerHandle next_timer;
     private Object thisLock;
@@ -12,6 +12,7 @@ class TimerManager : IDisposable {
             // The handle is null when no timer is pending; released only when disposing.
             if (next_timer != null)
                 ((IDisposable)next_timer).Dispose();
+            timer.Dispose();
         }
     }
 

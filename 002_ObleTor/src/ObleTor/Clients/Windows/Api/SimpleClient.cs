@@ -34,11 +34,19 @@ namespace ObleTor.Clients.Windows.Api
         private DataStoreWrapper dataStore;
         private EventBusWrapper eventBus;
         private SecurityPolicyWrapper securityPolicy;
-        private unsafe ApplicationWindows* application;
+        private ApplicationWindows application;
 
         public event PropertyChangedEventHandler PropertyChanged;
-        public Uri DefaultServer { get; set; }
-        public string DefaultServerName { get; set; }
+        public Uri DefaultServer
+        {
+            get { return application.Settings.DefaultServer == null ? null : new Uri(application.Settings.DefaultServer); }
+            set { application.Settings.DefaultServer = value == null ? null : value.ToString(); application.SaveSettings(); }
+        }
+        public string DefaultServerName
+        {
+            get { return application.Settings.DefaultServerName; }
+            set { application.Settings.DefaultServerName = value; application.SaveSettings(); }
+        }
 
         public bool IsDataStoreAvailable
         {

@@ -5,6 +5,15 @@ namespace ObleTor.Clients.Windows.Cli
         private unsafe std.NativeChannelState* channel;
 
         /// <summary>
+        /// The channel of that name; its state holds the channel's identifier.
+        /// </summary>
+        internal unsafe Channel(string name)
+        {
+            channel = (std.NativeChannelState*)System.Runtime.InteropServices.Marshal.AllocHGlobal(sizeof(int));
+            *(int*)channel = global::LogContent.GetChannelId(name);
+        }
+
+        /// <summary>
         /// Sets the message level threshold of the channel.
         /// </summary>
         /// <param name="threshold">The threshold</param>

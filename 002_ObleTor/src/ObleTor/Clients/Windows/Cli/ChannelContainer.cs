@@ -3,9 +3,21 @@ using NLog;
 namespace ObleTor.Clients.Windows.Cli
 {
     /// <summary>
-    /// Holds no members at present; it is only a named type in the Cli namespace.
+    /// The channels by name; each name gets one channel.
     /// </summary>
     public class ChannelContainer
     {
+        private static readonly System.Collections.Generic.Dictionary<string, Channel> channels = new System.Collections.Generic.Dictionary<string, Channel>();
+
+        public static Channel GetChannel(string name)
+        {
+            lock (channels)
+            {
+                Channel channel;
+                if (!channels.TryGetValue(name, out channel))
+                    channels[name] = channel = new Channel(name);
+                return channel;
+            }
+        }
     }
 }

@@ -3,13 +3,12 @@ using System.Windows;
 
 using ObleTor.Clients.Windows.Util.Api;
 using ObleTor.Clients.Windows.Util.Assertions;
-using ObleTor.Clients.Windows.Util.Logging;
 
 namespace ObleTor.Clients.Windows.Wrappers
 {
     // Represents progress of loading a request.
 
-    internal class LoadingInfoRequest : ILoadingInfoWithProgress, INotifyPropertyChanged
+    internal partial class LoadingInfoRequest : ILoadingInfoWithProgress, INotifyPropertyChanged
     {
         private RequestNative request;
         private EventSubscription progressStageChangedSubscription;

@@ -7,7 +7,6 @@ using System.Windows;
 
 using ObleTor.Clients.Windows.Util.Api;
 using ObleTor.Clients.Windows.Util.Assertions;
-using ObleTor.Clients.Windows.Util.Logging;
 using ObleTor.Clients.Windows.Cli;
 
 namespace ObleTor.Clients.Windows.Wrappers
@@ -468,7 +467,7 @@ namespace boost
 namespace ObleTor.Clients.Windows.Wrappers
 {
     /// <summary>Data access object (DAO) for C# UI code.</summary>
-    internal class DataStoreWrapper : ServerWrapperBase, IDataStore, INotifyPropertyChanged
+    internal partial class DataStoreWrapper : ServerWrapperBase, IDataStore, INotifyPropertyChanged
     {
         private ISyncStatus syncController;
         private INode rootNode = null;

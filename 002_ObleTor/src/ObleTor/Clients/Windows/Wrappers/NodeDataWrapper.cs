@@ -5,7 +5,7 @@ using System.Runtime.ExceptionServices;
 
 namespace ObleTor.Clients.Windows.Wrappers
 {
-    internal class NodeDataWrapper : ObleTor.Clients.Windows.Util.Api.INodeData, IDisposable
+    internal partial class NodeDataWrapper : ObleTor.Clients.Windows.Util.Api.INodeData, IDisposable
     {
         private ObleTor.Clients.Windows.Util.Api.ILoadingInfoWithProgress loadingInfo;
         private PropertyChangedEventHandler propertyChanged;

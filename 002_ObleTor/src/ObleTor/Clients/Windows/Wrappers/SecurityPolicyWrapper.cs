@@ -1,11 +1,10 @@
 using System;
 using System.ComponentModel;
-using Util;
 using ObleTor.Clients.Windows.Wrappers;
 using ObleTor.Clients.Windows.Util.Api;
 
 namespace ObleTor.Clients.Windows.Wrappers {
-    internal class SecurityPolicyWrapper : ISecurityPolicy, INotifyPropertyChanged, IDisposable {
+    internal partial class SecurityPolicyWrapper : ISecurityPolicy, INotifyPropertyChanged, IDisposable {
         readonly global::SecurityPolicyHandle policy;
 
         public virtual event PropertyChangedEventHandler PropertyChanged;
@@ -25,7 +24,14 @@ namespace ObleTor.Clients.Windows.Wrappers {
             }
             }
 
-        public void Refresh() {}
+        /// <summary>
+        /// Reads the policy again and tells every reader that it changed.
+        /// </summary>
+        public void Refresh() {
+            policy.Reload();
+            raise_PropertyChanged(this, new PropertyChangedEventArgs(null));
+            raise_GlobalSecurityPolicyChanged(this);
+        }
         protected virtual void Dispose(bool disposing) {
             // The policy handle is released only on the explicit Dispose path; with disposing
             // false nothing is touched.
