@@ -16,6 +16,11 @@ internal class SecurityPolicyHandle : IDisposable
         this.application = application;
     }
 
+    /// <summary>
+    /// True while the policy is being read, so that its own answer does not count as a change.
+    /// </summary>
+    public bool IsReloading { get; private set; }
+
     public string Version
     {
         get { return Values == null ? null : (string)Values["version"]; }
@@ -33,6 +38,7 @@ internal class SecurityPolicyHandle : IDisposable
     {
         if (application.Connection == null || !application.IsOnline)
             return;
+        IsReloading = true;
         try
         {
             application.Settings.Policy = (JsonObject)application.Connection.Call(HttpMethod.Get, "api/policy");
@@ -40,6 +46,10 @@ internal class SecurityPolicyHandle : IDisposable
         }
         catch (HttpRequestException)
         {
+        }
+        finally
+        {
+            IsReloading = false;
         }
     }
 

@@ -78,13 +78,25 @@ namespace ObleTor.Clients.Windows.Wrappers
                 if (application != null && application.Dispatcher != null)
                     InvokeOnDispatcher(target, args);
                 else
-                    target.DynamicInvoke(args);
+                    Invoke(target, args);
+            }
+        }
+
+        private static void Invoke(Delegate target, object[] args)
+        {
+            try
+            {
+                target.DynamicInvoke(args);
+            }
+            catch (System.Reflection.TargetInvocationException e)
+            {
+                System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw();
             }
         }
 
         private void InvokeOnDispatcher(Delegate target, object[] args)
         {
-            ((System.Windows.Threading.Dispatcher)application.Dispatcher).Invoke(target, args);
+            ((System.Windows.Threading.Dispatcher)application.Dispatcher).Invoke(new Action(() => Invoke(target, args)));
         }
     }
 

@@ -127,7 +127,8 @@ namespace ObleTor.Clients.Windows.Wrappers
         private void CheckPolicyVersion(HttpResponseMessage response)
         {
             System.Collections.Generic.IEnumerable<string> values;
-            if (Application.Connection != this || !response.Headers.TryGetValues("X-Policy-Version", out values))
+            if (Application.Connection != this || Application.Policy.IsReloading || Application.Policy.Version == null
+                || !response.Headers.TryGetValues("X-Policy-Version", out values))
                 return;
             foreach (var value in values)
             {
