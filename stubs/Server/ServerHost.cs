@@ -44,6 +44,8 @@ namespace ObleTor.StubServer
                 await next();
             });
             MapSession(app, store);
+            MapTree(app, store);
+            MapLibraries(app, store);
             return app;
         }
 
@@ -131,7 +133,7 @@ namespace ObleTor.StubServer
     /// The server's folders and its state file (users, policy, libraries, links), read and
     /// written under one lock; the file may be edited while the server runs.
     /// </summary>
-    public class Store
+    public partial class Store
     {
         private readonly object stateLock = new object();
 

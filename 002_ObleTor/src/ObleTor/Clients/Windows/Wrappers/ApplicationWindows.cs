@@ -62,6 +62,22 @@ namespace ObleTor.Clients.Windows.Wrappers
             }
         }
 
+        /// <summary>
+        /// Runs the work on the UI thread when there is one, else here and now.
+        /// </summary>
+        public void Post(Action work)
+        {
+            if (Dispatcher == null)
+                work();
+            else
+                PostToDispatcher(work);
+        }
+
+        private void PostToDispatcher(Action work)
+        {
+            ((System.Windows.Threading.Dispatcher)Dispatcher).BeginInvoke(work);
+        }
+
         public void SaveSettings()
         {
             Directory.CreateDirectory(DataFolder);
