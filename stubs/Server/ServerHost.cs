@@ -46,6 +46,7 @@ namespace ObleTor.StubServer
             MapSession(app, store);
             MapTree(app, store);
             MapLibraries(app, store);
+            MapActions(app, store);
             return app;
         }
 

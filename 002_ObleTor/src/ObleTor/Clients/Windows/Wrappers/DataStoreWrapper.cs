@@ -190,16 +190,30 @@ namespace ObleTor.Clients.Windows.Wrappers
         public virtual void CleanupAllDocuments() { throw new NotImplementedException("Core: documents"); }
         public virtual IEditLibraryViewModel CreateEditLibraryViewModel(IDeviceLibrary library) { throw new NotImplementedException("Core: libraries, links and sync"); }
         public virtual IEditLibraryViewModel CreateEditLibraryViewModel() { throw new NotImplementedException("Core: libraries, links and sync"); }
-        public virtual IUserAction CreateCutCopyAction(IEnumerable<INode> nodes, ClipboardActionStyle style) { throw new NotImplementedException("Core: user actions"); }
-        public virtual IUserAction CreateDeleteAction(IEnumerable<INode> nodes) { throw new NotImplementedException("Core: user actions"); }
-        public virtual IUserAction CreateDragAction(IEnumerable<INode> nodes) { throw new NotImplementedException("Core: user actions"); }
-        public virtual IUserAction CreateDropAction(INode node, IDataObject dropData, ClipboardActionStyle selectedClipboardActionStyle) { throw new NotImplementedException("Core: user actions"); }
-        public virtual IUserAction CreateNewFolderAction(INode parent) { throw new NotImplementedException("Core: user actions"); }
-        public virtual IUserAction CreateOpenExternallyAction(INode node) { throw new NotImplementedException("Core: user actions"); }
-        public virtual IUserAction CreateEmailAction(INode node) { throw new NotImplementedException("Core: user actions"); }
-        public virtual IUserAction CreatePasteAction(INode destination) { throw new NotImplementedException("Core: user actions"); }
-        public virtual IUserAction CreatePreviewAction(INode node) { throw new NotImplementedException("Core: user actions"); }
-        public virtual IUserAction CreateRenameAction(INode node) { throw new NotImplementedException("Core: user actions"); }
+        /// <summary>
+        /// The nodes last cut or copied.
+        /// </summary>
+        internal NodeClipboard Clipboard { get; set; }
+
+        /// <summary>
+        /// The nodes of the drag under way.
+        /// </summary>
+        internal List<INode> Dragged { get; set; }
+
+        public virtual IUserAction CreateCutCopyAction(IEnumerable<INode> nodes, ClipboardActionStyle style) { return new CutCopyAction(this, nodes, style); }
+        public virtual IUserAction CreateDeleteAction(IEnumerable<INode> nodes) { return new DeleteAction(this, nodes); }
+        public virtual IUserAction CreateDragAction(IEnumerable<INode> nodes) { return new DragAction(this, nodes); }
+        public virtual IUserAction CreateDropAction(INode node, IDataObject dropData, ClipboardActionStyle selectedClipboardActionStyle) { return NodeDragData.CreateDrop(this, node, dropData, selectedClipboardActionStyle); }
+        public virtual IUserAction CreateNewFolderAction(INode parent) { return new NameAction(this, parent, true); }
+        public virtual IUserAction CreateOpenExternallyAction(INode node) { return new NodeEventAction(this, node, "openExternally"); }
+        public virtual IUserAction CreateEmailAction(INode node) { return new EmailAction(this, node); }
+        public virtual IUserAction CreatePasteAction(INode destination)
+        {
+            var clipboard = Clipboard;
+            return new PasteAction(this, destination, clipboard == null ? null : clipboard.Nodes, clipboard == null ? ClipboardActionStyle.Copy : clipboard.Style);
+        }
+        public virtual IUserAction CreatePreviewAction(INode node) { return new NodeEventAction(this, node, "showQuicklookWindow"); }
+        public virtual IUserAction CreateRenameAction(INode node) { return new NameAction(this, node, false); }
         public virtual IUserAction CreateLinkUserAction(INode node) { throw new NotImplementedException("Core: libraries, links and sync"); }
         public virtual ICreateLinkAction CreateLinkAction(INode node) { throw new NotImplementedException("Core: libraries, links and sync"); }
         public virtual IUserAction CreateAddToLibraryAction(INode node, long libraryID, string libraryName) { throw new NotImplementedException("Core: libraries, links and sync"); }

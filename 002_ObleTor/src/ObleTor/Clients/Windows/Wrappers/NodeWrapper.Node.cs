@@ -396,7 +396,21 @@ namespace ObleTor.Clients.Windows.Wrappers
 
         public virtual DateTime? DownloadedTime { get { throw new NotImplementedException("Core: documents"); } }
         public virtual INodeData NodeData { get { throw new NotImplementedException("Core: documents"); } }
-        public virtual void AddFile(string path, CopyMode mode) { throw new NotImplementedException("Core: user actions"); }
+        /// <summary>
+        /// Uploads a local file into this folder; with Move, the local file goes once it is up.
+        /// </summary>
+        public virtual void AddFile(string path, CopyMode mode)
+        {
+            var content = System.IO.File.ReadAllBytes(path);
+            Store.Application.Connection.Send(() => new System.Net.Http.HttpRequestMessage(System.Net.Http.HttpMethod.Post,
+                "api/upload?tree=" + Uri.EscapeDataString(nodeId.Tree) + "&path=" + Uri.EscapeDataString(nodeId.Path) + "&name=" + Uri.EscapeDataString(System.IO.Path.GetFileName(path)))
+            {
+                Content = new System.Net.Http.ByteArrayContent(content)
+            }).Dispose();
+            if (mode == CopyMode.Move)
+                System.IO.File.Delete(path);
+            Refresh();
+        }
         public virtual void CheckoutDocument() { throw new NotImplementedException("Core: documents"); }
         public virtual string GetFileName() { throw new NotImplementedException("Core: documents"); }
         public virtual string GetFileName(string baseDir, bool includeParent) { throw new NotImplementedException("Core: documents"); }
