@@ -47,6 +47,7 @@ namespace ObleTor.StubServer
             MapTree(app, store);
             MapLibraries(app, store);
             MapActions(app, store);
+            MapDocuments(app, store);
             return app;
         }
 

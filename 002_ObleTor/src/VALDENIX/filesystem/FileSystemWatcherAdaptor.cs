@@ -16,6 +16,24 @@ namespace VALDENIX.filesystem
         bool modified;
         bool modifiedLastCheck;
 
+        static readonly TimeSpan ModificationInterval = TimeSpan.FromSeconds(1);
+
+        /// <summary>
+        /// Watches the editable copy: writes to it mark it modified, and closing it in its
+        /// application counts as the end of an edit.
+        /// </summary>
+        public FileSystemWatcherAdaptor(EditableDocument editableDocument)
+        {
+            this.editableDocument = editableDocument;
+            fileSystemWatcher = new FileSystemWatcher(Path.GetDirectoryName(editableDocument.Path), Path.GetFileName(editableDocument.Path));
+            fileSystemWatcher.Changed += (sender, e) => modified = true;
+            fileSystemWatcher.Created += (sender, e) => modified = true;
+            fileSystemWatcher.Renamed += (sender, e) => modified = true;
+            fileUseMonitor = new FileUseMonitor(editableDocument.Path);
+            fileUseMonitor.FileClosed = () => OpenToReadCallbacks.CatchIgnore(() => editableDocument.CallOnlyControl());
+            modificationTimer = new System.Threading.Timer(OnModificationTick, null, ModificationInterval, ModificationInterval);
+        }
+
         void ReleaseResources()
         {
             // Events are stopped before the watcher and monitor are disposed.
@@ -40,8 +58,10 @@ namespace VALDENIX.filesystem
 
         public void Stop()
         {
-            fileSystemWatcher.EnableRaisingEvents = false;
-            fileUseMonitor.Stop();
+            if (fileSystemWatcher != null)
+                fileSystemWatcher.EnableRaisingEvents = false;
+            if (fileUseMonitor != null)
+                fileUseMonitor.Stop();
         }
 
         void OnModificationTick(object stateInfo)
@@ -61,6 +81,8 @@ namespace VALDENIX.filesystem
 
         void DisposeTimer()
         {
+            if (modificationTimer == null)
+                return;
             var mutex = new ManualResetEvent(false);
             // Dispose returns false if the timer was already disposed. The handle is then never
             // signalled, so waiting would block forever.

@@ -6,6 +6,7 @@ using System.Text.Json.Nodes;
 using System.Windows;
 using ObleTor.Clients.Windows.Util.Api;
 using ObleTor.Clients.Windows.Util.Api.UserActions;
+using ObleTor.Clients.FilesOpenObservation;
 
 namespace ObleTor.Clients.Windows.Wrappers
 {
@@ -182,12 +183,179 @@ namespace ObleTor.Clients.Windows.Wrappers
                 new NodeResource(new JsonObject { ["name"] = (string)library["name"] }), librariesRoot)).ToList();
         }
 
+        private readonly Dictionary<NodeIdentity, RequestNative> downloads = new Dictionary<NodeIdentity, RequestNative>();
+        private readonly List<EditableDocument> documents = new List<EditableDocument>();
+        private bool documentsScanned;
+
+        internal string CachePath(NodeIdentity identity)
+        {
+            return System.IO.Path.Combine(Application.DataFolder, "cache", identity.Tree, identity.Path.TrimStart('/'));
+        }
+
+        /// <summary>
+        /// Downloads a document's content into the cache in the background (once at a time for
+        /// a node) and returns its loading info; the policy may forbid downloads.
+        /// </summary>
+        internal LoadingInfoRequest Download(NodeWrapper node)
+        {
+            var identity = node.Identity;
+            RequestNative request;
+            lock (downloads)
+            {
+                if (downloads.TryGetValue(identity, out request))
+                    return new LoadingInfoRequest(request, Application.EventBus);
+                request = new RequestNative();
+                request.SetStatus(Request.Status.REQUEST_STARTED);
+                downloads[identity] = request;
+            }
+            var info = new LoadingInfoRequest(request, Application.EventBus);
+            Application.EventBus.RaiseFor(identity, "downloadStarted", info);
+            System.Threading.Tasks.Task.Run(() =>
+            {
+                try
+                {
+                    if (!Application.Policy.GetBool("IsAllowFileDownloads"))
+                        throw new ServerException("Unauthorised", "Downloading documents is not allowed", 403);
+                    Progress(request, Request.Status.REQUEST_STARTED, 0);
+                    using (var response = Application.Connection.Send(() => new HttpRequestMessage(HttpMethod.Get, Query("api/download", identity.Tree, identity.Path))))
+                    using (var stream = response.Content.ReadAsStream())
+                    using (var content = new System.IO.MemoryStream())
+                    {
+                        var length = response.Content.Headers.ContentLength ?? 0;
+                        var buffer = new byte[81920];
+                        int read;
+                        while ((read = stream.Read(buffer, 0, buffer.Length)) > 0)
+                        {
+                            content.Write(buffer, 0, read);
+                            Progress(request, Request.Status.REQUEST_CHUNK, length > 0 ? 100f * content.Length / length : 0);
+                        }
+                        new NodeDataHandle(this, identity).Write(content.ToArray());
+                    }
+                    Progress(request, Request.Status.REQUEST_COMPLETE, 100);
+                    Application.EventBus.RaiseFor(identity, "nodeDataFileBecamePresent");
+                }
+                catch (Exception e)
+                {
+                    request.Error = e.Message;
+                    request.SetStatus(Request.Status.REQUEST_FAILED);
+                    Application.EventBus.RaiseFor(request, "failed");
+                }
+                finally
+                {
+                    lock (downloads)
+                        downloads.Remove(identity);
+                    Application.EventBus.RaiseFor(identity, "downloadStopped");
+                }
+            });
+            return info;
+        }
+
+        private void Progress(RequestNative request, Request.Status status, float progress)
+        {
+            request.Progress = progress;
+            request.SetStatus(status);
+            Application.EventBus.RaiseFor(request, "progressStageChanged");
+        }
+
+        /// <summary>
+        /// Makes an editable copy of the document's local content and watches it; null while the
+        /// content is not local.
+        /// </summary>
+        internal EditableDocument Checkout(NodeWrapper node)
+        {
+            var handle = new NodeDataHandle(this, node.Identity);
+            if (!handle.IsPresent)
+                return null;
+            var folder = System.IO.Path.Combine(Application.DataFolder, "edit", Guid.NewGuid().ToString("N"));
+            var path = node.GetFileName(folder, false);
+            System.IO.Directory.CreateDirectory(folder);
+            System.IO.File.Copy(handle.Path, path);
+            System.IO.File.WriteAllText(System.IO.Path.Combine(folder, "document.json"), new JsonObject
+            {
+                ["tree"] = node.Identity.Tree,
+                ["path"] = node.Identity.Path,
+                ["baseHash"] = handle.Hash,
+                ["file"] = path
+            }.ToJsonString());
+            var document = new EditableDocument(this, node, path, handle.Hash);
+            lock (documents)
+                documents.Add(document);
+            document.Reattach();
+            return document;
+        }
+
+        internal void Forget(EditableDocument document)
+        {
+            lock (documents)
+                documents.Remove(document);
+            DocumentsChanged();
+        }
+
+        internal void DocumentsChanged()
+        {
+            raise_PropertyChanged(this, new System.ComponentModel.PropertyChangedEventArgs("DocumentEditCount"));
+            raise_PropertyChanged(this, new System.ComponentModel.PropertyChangedEventArgs("UnattachedDocuments"));
+        }
+
+        /// <summary>
+        /// Documents still checked out from an earlier run, kept in the edit folder, that nobody
+        /// watches now.
+        /// </summary>
+        public virtual IEnumerable<IEditableDocument> UnattachedDocuments
+        {
+            get
+            {
+                ScanDocuments();
+                lock (documents)
+                    return documents.Where(d => !d.IsAttached).ToList();
+            }
+        }
+
+        /// <summary>
+        /// The number of documents being edited now.
+        /// </summary>
+        public virtual long DocumentEditCount
+        {
+            get
+            {
+                lock (documents)
+                    return documents.Count(d => d.IsAttached);
+            }
+        }
+
+        public virtual void CleanupAllDocuments()
+        {
+            ScanDocuments();
+            List<EditableDocument> all;
+            lock (documents)
+                all = documents.ToList();
+            foreach (var document in all)
+                document.Cleanup();
+        }
+
+        private void ScanDocuments()
+        {
+            lock (documents)
+            {
+                if (documentsScanned)
+                    return;
+                documentsScanned = true;
+                var edit = System.IO.Path.Combine(Application.DataFolder, "edit");
+                if (!System.IO.Directory.Exists(edit))
+                    return;
+                foreach (var file in System.IO.Directory.GetFiles(edit, "document.json", System.IO.SearchOption.AllDirectories))
+                {
+                    var values = JsonNode.Parse(System.IO.File.ReadAllText(file));
+                    var identity = new NodeIdentity(NodeKind.Content, (string)values["tree"], (string)values["path"]);
+                    var node = GetNode(identity, null, null);
+                    documents.Add(new EditableDocument(this, node, (string)values["file"], (string)values["baseHash"]));
+                }
+            }
+        }
+
         internal IList<INode> FetchLibraryContents(NodeWrapper library) { throw new NotImplementedException("Core: libraries, links and sync"); }
         public virtual ISyncStatus SyncStatus { get { throw new NotImplementedException("Core: libraries, links and sync"); } }
         public virtual IDeviceLibraries DeviceLibraries { get { throw new NotImplementedException("Core: libraries, links and sync"); } }
-        public virtual IEnumerable<IEditableDocument> UnattachedDocuments { get { throw new NotImplementedException("Core: documents"); } }
-        public virtual long DocumentEditCount { get { throw new NotImplementedException("Core: documents"); } }
-        public virtual void CleanupAllDocuments() { throw new NotImplementedException("Core: documents"); }
         public virtual IEditLibraryViewModel CreateEditLibraryViewModel(IDeviceLibrary library) { throw new NotImplementedException("Core: libraries, links and sync"); }
         public virtual IEditLibraryViewModel CreateEditLibraryViewModel() { throw new NotImplementedException("Core: libraries, links and sync"); }
         /// <summary>

@@ -37,9 +37,8 @@ namespace ObleTor.Clients.Windows.Wrappers
         {
             get
             {
-                // Always false in this class, so a request never reports itself as loaded, even
-                // after it finishes.
-                return false;
+                // A request is loaded once it has completed.
+                return request.op_MemberSelection().Status() == Request.Status.REQUEST_COMPLETE;
             }
         }
 

@@ -96,6 +96,8 @@ namespace ObleTor.Clients.Windows.Wrappers
         private void OnPropertiesUpdated(NodeResource resource)
         {
             node.Update(resource);
+            if (nodeData != null)
+                nodeData.CheckStale();
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(null));
             RefreshChildrenIfPresent();
         }
@@ -394,8 +396,23 @@ namespace ObleTor.Clients.Windows.Wrappers
             EventSubscription.Unsubscribe(ref nodeCheckedoutSubscription);
         }
 
-        public virtual DateTime? DownloadedTime { get { throw new NotImplementedException("Core: documents"); } }
-        public virtual INodeData NodeData { get { throw new NotImplementedException("Core: documents"); } }
+        public virtual DateTime? DownloadedTime
+        {
+            get { return IsFile ? new NodeDataHandle(Store, nodeId).DownloadedTime : null; }
+        }
+
+        /// <summary>
+        /// The document's content; reading it first starts the download of a missing copy.
+        /// </summary>
+        public virtual INodeData NodeData
+        {
+            get
+            {
+                if (!IsFile)
+                    return null;
+                return nodeData ?? (nodeData = new NodeDataWrapper(this));
+            }
+        }
         /// <summary>
         /// Uploads a local file into this folder; with Move, the local file goes once it is up.
         /// </summary>
@@ -411,10 +428,48 @@ namespace ObleTor.Clients.Windows.Wrappers
                 System.IO.File.Delete(path);
             Refresh();
         }
-        public virtual void CheckoutDocument() { throw new NotImplementedException("Core: documents"); }
-        public virtual string GetFileName() { throw new NotImplementedException("Core: documents"); }
-        public virtual string GetFileName(string baseDir, bool includeParent) { throw new NotImplementedException("Core: documents"); }
-        public virtual void WasViewed(ViewedAction viewAct, string message) { throw new NotImplementedException("Core: documents"); }
+        /// <summary>
+        /// Makes an editable copy of the document and hands it out through Checkedout (null while
+        /// the content is not local yet).
+        /// </summary>
+        public virtual void CheckoutDocument()
+        {
+            eventBus.RaiseFor(nodeId, "nodeCheckedout", IsFile ? Store.Checkout(this) : null);
+        }
+
+        public virtual string GetFileName()
+        {
+            return string.Join("_", Title.Split(System.IO.Path.GetInvalidFileNameChars()));
+        }
+
+        public virtual string GetFileName(string baseDir, bool includeParent)
+        {
+            if (includeParent && parent != null)
+                return System.IO.Path.Combine(baseDir, string.Join("_", parent.Title.Split(System.IO.Path.GetInvalidFileNameChars())), GetFileName());
+            return System.IO.Path.Combine(baseDir, GetFileName());
+        }
+
+        /// <summary>
+        /// Records the view on the server when the policy asks for audit logging.
+        /// </summary>
+        public virtual void WasViewed(ViewedAction viewAct, string message)
+        {
+            if (!Store.Application.Policy.GetBool("IsAllowAuditLogging"))
+                return;
+            try
+            {
+                Store.Application.Connection.Call(System.Net.Http.HttpMethod.Post, "api/viewed", new JsonObject
+                {
+                    ["tree"] = nodeId.Tree,
+                    ["path"] = nodeId.Path,
+                    ["action"] = viewAct.ToString(),
+                    ["message"] = message
+                });
+            }
+            catch (System.Net.Http.HttpRequestException)
+            {
+            }
+        }
 
         ~NodeWrapper()
         {
