@@ -305,6 +305,8 @@ namespace ObleTor.Clients.Windows.Wrappers
             if (Directory.Exists(cache))
                 Directory.Delete(cache, true);
             Settings.ColumnWidths.Clear();
+            Settings.OnDeviceLibraries.Clear();
+            Settings.SyncMarker = null;
             Settings.CachedCredentials = null;
             Settings.Policy = null;
         }
@@ -335,6 +337,8 @@ namespace ObleTor.Clients.Windows.Wrappers
         public CachedCredentials CachedCredentials { get; set; }
         public Dictionary<string, double> ColumnWidths { get; set; } = new Dictionary<string, double>();
         public Dictionary<string, string> AcceptedCertificates { get; set; } = new Dictionary<string, string>();
+        public Dictionary<long, bool> OnDeviceLibraries { get; set; } = new Dictionary<long, bool>();
+        public long? SyncMarker { get; set; }
 
         public static ApplicationSettings Load(string file)
         {

@@ -73,6 +73,19 @@ namespace ObleTor.Clients.Windows.Wrappers
         }
 
         /// <summary>
+        /// The nodes alive here for a server path of a tree.
+        /// </summary>
+        internal List<NodeWrapper> LoadedNodes(string tree, string path)
+        {
+            lock (nodes)
+            {
+                return nodes.Where(e => e.Key.Tree == tree && e.Key.Path == path)
+                    .Select(e => { NodeWrapper n; return e.Value.TryGetTarget(out n) ? n : null; })
+                    .Where(n => n != null).ToList();
+            }
+        }
+
+        /// <summary>
         /// What the server says of a content node now, or null when it is gone.
         /// </summary>
         internal NodeResource FetchResource(NodeIdentity identity)
@@ -181,6 +194,71 @@ namespace ObleTor.Clients.Windows.Wrappers
             var answer = (JsonArray)Application.Connection.Call(HttpMethod.Get, "api/libraries");
             return answer.Select(library => (INode)GetNode(new NodeIdentity(NodeKind.Library, null, null, (long)library["id"]),
                 new NodeResource(new JsonObject { ["name"] = (string)library["name"] }), librariesRoot)).ToList();
+        }
+
+        private DeviceLibrariesWrapper deviceLibraries;
+
+        public virtual ISyncStatus SyncStatus
+        {
+            get { return syncController ?? (syncController = new SyncControllerWrapper(new NativeResource(this))); }
+        }
+
+        public virtual IDeviceLibraries DeviceLibraries
+        {
+            get { return deviceLibraries ?? (deviceLibraries = new DeviceLibrariesWrapper(this)); }
+        }
+
+        public virtual IEditLibraryViewModel CreateEditLibraryViewModel(IDeviceLibrary library)
+        {
+            return new EditLibraryViewModel(this, new LibraryWrapper(this, (JsonObject)((LibraryWrapper)library).Values.DeepClone()));
+        }
+
+        public virtual IEditLibraryViewModel CreateEditLibraryViewModel()
+        {
+            return new EditLibraryViewModel(this, new LibraryWrapper(this, new JsonObject()));
+        }
+
+        public virtual IUserAction CreateLinkUserAction(INode node) { return new CreateLinkUserAction(this, node); }
+        public virtual ICreateLinkAction CreateLinkAction(INode node) { return new CreateLinkAction(this, node); }
+        public virtual IUserAction CreateAddToLibraryAction(INode node, long libraryID, string libraryName) { return new LibraryNodeAction(this, node, libraryID, libraryName, true); }
+        public virtual IUserAction CreateRemoveFromLibraryAction(INode node, long libraryID, string libraryName) { return new LibraryNodeAction(this, node, libraryID, libraryName, false); }
+
+        internal List<JsonObject> FetchLibraryValues()
+        {
+            return ((JsonArray)Application.Connection.Call(HttpMethod.Get, "api/libraries")).Select(l => (JsonObject)l).ToList();
+        }
+
+        internal IList<IUserOrGroup> FetchUsers(string filter)
+        {
+            return ((JsonArray)Application.Connection.Call(HttpMethod.Get, "api/users?filter=" + Uri.EscapeDataString(filter ?? "")))
+                .Select(u => (IUserOrGroup)new UserOrGroup(u)).ToList();
+        }
+
+        /// <summary>
+        /// The nodes of a library, as children of its library node (when given).
+        /// </summary>
+        internal IList<INode> FetchLibraryNodes(long libraryId, NodeWrapper library)
+        {
+            return ((JsonArray)Application.Connection.Call(HttpMethod.Get, "api/libraries/" + libraryId + "/contents"))
+                .Select(n => (INode)GetNode(new NodeIdentity(NodeKind.Content, "documents", (string)n["path"], libraryId), new NodeResource((JsonObject)n), library))
+                .ToList();
+        }
+
+        internal IList<INode> FetchLibraryContents(NodeWrapper library)
+        {
+            return FetchLibraryNodes(library.Identity.LibraryId.Value, library);
+        }
+
+        /// <summary>
+        /// Libraries changed: the libraries in the tree are read again.
+        /// </summary>
+        internal void RefreshLibraries()
+        {
+            if (rootNode != null)
+            {
+                foreach (var node in rootNode.Children.Cast<INode>().Where(n => n.IsLibraryRoot))
+                    node.Refresh();
+            }
         }
 
         private readonly Dictionary<NodeIdentity, RequestNative> downloads = new Dictionary<NodeIdentity, RequestNative>();
@@ -353,11 +431,6 @@ namespace ObleTor.Clients.Windows.Wrappers
             }
         }
 
-        internal IList<INode> FetchLibraryContents(NodeWrapper library) { throw new NotImplementedException("Core: libraries, links and sync"); }
-        public virtual ISyncStatus SyncStatus { get { throw new NotImplementedException("Core: libraries, links and sync"); } }
-        public virtual IDeviceLibraries DeviceLibraries { get { throw new NotImplementedException("Core: libraries, links and sync"); } }
-        public virtual IEditLibraryViewModel CreateEditLibraryViewModel(IDeviceLibrary library) { throw new NotImplementedException("Core: libraries, links and sync"); }
-        public virtual IEditLibraryViewModel CreateEditLibraryViewModel() { throw new NotImplementedException("Core: libraries, links and sync"); }
         /// <summary>
         /// The nodes last cut or copied.
         /// </summary>
@@ -382,23 +455,5 @@ namespace ObleTor.Clients.Windows.Wrappers
         }
         public virtual IUserAction CreatePreviewAction(INode node) { return new NodeEventAction(this, node, "showQuicklookWindow"); }
         public virtual IUserAction CreateRenameAction(INode node) { return new NameAction(this, node, false); }
-        public virtual IUserAction CreateLinkUserAction(INode node) { throw new NotImplementedException("Core: libraries, links and sync"); }
-        public virtual ICreateLinkAction CreateLinkAction(INode node) { throw new NotImplementedException("Core: libraries, links and sync"); }
-        public virtual IUserAction CreateAddToLibraryAction(INode node, long libraryID, string libraryName) { throw new NotImplementedException("Core: libraries, links and sync"); }
-        public virtual IUserAction CreateRemoveFromLibraryAction(INode node, long libraryID, string libraryName) { throw new NotImplementedException("Core: libraries, links and sync"); }
-    }
-
-    internal partial class SyncControllerWrapper
-    {
-        public virtual bool IsSyncing { get { throw new NotImplementedException("Core: libraries, links and sync"); } }
-        public virtual float OverallProgress { get { throw new NotImplementedException("Core: libraries, links and sync"); } }
-        public virtual string StageName { get { throw new NotImplementedException("Core: libraries, links and sync"); } }
-        public virtual void RequestSync() { throw new NotImplementedException("Core: libraries, links and sync"); }
-        public void RequestRebuild() { throw new NotImplementedException("Core: libraries, links and sync"); }
-    }
-
-    internal class NativeResource : IDisposable
-    {
-        public void Dispose() { }
     }
 }

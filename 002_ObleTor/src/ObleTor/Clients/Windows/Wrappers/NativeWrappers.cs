@@ -326,6 +326,11 @@ namespace ObleTor.Clients.Windows.Wrappers
     {
         protected readonly NativeResource native;
 
+        protected DisposableNativeHolder(NativeResource native)
+        {
+            this.native = native;
+        }
+
         public void OnDisposing()
         {
         }
@@ -368,11 +373,12 @@ namespace ObleTor.Clients.Windows.Wrappers
         {
             get
             {
-                // Each read returns a new command object, so handlers attached to one instance's
-                // CanExecuteChanged are not seen by later reads.
-                return new RebuildNowCommand(this);
+                // One command object, so handlers attached to its CanExecuteChanged keep hearing it.
+                return rebuild ?? (rebuild = new RebuildNowCommand(this));
             }
         }
+
+        private RebuildNowCommand rebuild;
 
         #endregion
 
@@ -389,6 +395,12 @@ namespace ObleTor.Clients.Windows.Wrappers
         public RebuildNowCommand(SyncControllerWrapper syncController)
         {
             this.syncController = syncController;
+            // CanExecute follows IsSyncing, so its changes are announced.
+            syncController.PropertyChanged += (sender, e) =>
+            {
+                if (e.PropertyName == "IsSyncing")
+                    raise_CanExecuteChanged(this, EventArgs.Empty);
+            };
         }
 
         #region ICommand implementation
