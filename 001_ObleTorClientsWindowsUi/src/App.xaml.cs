@@ -15,7 +15,6 @@ using ObleTor.Clients.Windows.Util.Api;
 using Microsoft.Win32;
 using NLog;
 using NLog.Config;
-using Util.Linq;
 using UiSettings = ObleTor.Clients.Windows.Ui.Properties.Settings;
 
 namespace ObleTor.Clients.Windows.Ui

@@ -200,10 +200,8 @@ namespace ObleTor.Clients.Windows.Ui.Controls
             Animate( AnimationState.ProcessingLoginState );
 
             var uri = new Uri( LoginCredentials.Server );
-            // A false return is reported as bad credentials. Other failures arrive through
-            // LoginFailed with their own status.
-            if ( !Client.Login( LoginCredentials.Username, password.Password, uri ) )
-                OnLoginFailed( AUTHENTICATION_FAILED, null );
+            // A failure arrives through LoginFailed with its own status.
+            Client.Login( LoginCredentials.Username, password.Password, uri );
         }
 
         private void OnLoginSucceed()

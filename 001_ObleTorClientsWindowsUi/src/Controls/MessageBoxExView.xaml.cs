@@ -84,9 +84,9 @@ namespace ObleTor.Clients.Windows.Ui.Controls
 					Result = MessageBoxResult.None;
 					break;
 			}
-			// The window is hidden, not closed, so Result can still be read afterwards. A layout
-			// with no match leaves Result as None.
-			this.Visibility = Visibility.Hidden;
+			// Result can still be read once the window is closed. A layout with no match leaves
+			// Result as None.
+			Close();
 		}
 
 		private void Button2_Click ( object sender , RoutedEventArgs e )
@@ -106,7 +106,7 @@ namespace ObleTor.Clients.Windows.Ui.Controls
 					Result = MessageBoxResult.None;
 					break;
 			}
-			this.Visibility = Visibility.Hidden;
+			Close();
 		}
 
 		private void Button3_Click ( object sender , RoutedEventArgs e )
@@ -120,7 +120,7 @@ namespace ObleTor.Clients.Windows.Ui.Controls
 					Result = MessageBoxResult.None;
 					break;
 			}
-			this.Visibility = Visibility.Hidden;
+			Close();
 		}
 
 		#endregion

@@ -148,7 +148,7 @@ namespace ObleTor.Clients.Windows.Ui.Services
                         // Remembered only after Display succeeds, so a failed attempt never marks
                         // a message for reuse.
                         lastEmailMailItemTime = mail.CreationTime;
-                        node.WasViewed(ViewedAction.EmailAttachment, "");
+                        node.WasViewed(ViewedAction.NODE_VIEWED_WITH_EMAIL, "");
                     }
                     catch (Exception e)
                     {
@@ -194,7 +194,7 @@ namespace ObleTor.Clients.Windows.Ui.Services
                     Process.Start(processStartInfo);
                     logger.Debug("Launched {0}", node);
                     // Recorded only if Process.Start returned without throwing.
-                    node.WasViewed(ViewedAction.ChangedExternally, "The file was opened in an external application.");
+                    node.WasViewed(ViewedAction.NODE_VIEWED_WITH_OPEN_IN, "The file was opened in an external application.");
                     CleanUp();
                 }
                 catch (Exception e)

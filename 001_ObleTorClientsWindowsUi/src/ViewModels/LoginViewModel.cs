@@ -1,10 +1,8 @@
 using System;
 using NLog;
-using ObleTor.Clients.Windows.Ui.Resources;
 using ObleTor.Clients.Windows.Util;
 using ObleTor.Clients.Windows.Util.Api;
 using ObleTor.Clients.Windows.Util.Extensions;
-using DevComponents.WpfDock;
 using System.Windows;
 using System.Windows.Controls;
 using System.ComponentModel;

@@ -16,6 +16,7 @@ namespace ObleTor.Clients.Windows.Ui.ViewModels {
 	/// tests can check the result by reference.
 	/// </summary>
 	[TestFixture]
+	[Platform("Win", Reason = "The view model needs WPF, which runs on Windows only")]
 	class NavigatorViewModelTests {
 
 		NavigatorViewModel subject;
@@ -388,7 +389,7 @@ namespace ObleTor.Clients.Windows.Ui.ViewModels {
 		/// </summary>
 		NodePath MakePath(int depth = 1)
 		{
-			var path = new NodePath(isLogicalRoot: true);
+			var path = new NodePath(true);
 			if (depth < 1) return path;
 			var current = new NodeStub { Title = NextNodeTitle("root") };
 			path.Push(current);

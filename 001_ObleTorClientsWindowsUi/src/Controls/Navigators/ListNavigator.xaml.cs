@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
-using ObleTor.Clients.Windows.Ui.Adorners;
 using ObleTor.Clients.Windows.Ui.Helpers.DragDrop;
 using ObleTor.Clients.Windows.Ui.ViewModels;
 using ObleTor.Clients.Windows.Util.Api;
@@ -117,7 +116,7 @@ namespace ObleTor.Clients.Windows.Ui.Controls.Navigators {
             private void UpdateNodePath(INode selectedNode) {
                   if (selectedNode != null) {
                         // The path runs from the current top down to the clicked node itself.
-                        var nodePath = new NodePath(selectedNode, ViewModel.NodePath.Top, exactlyToNode: true);
+                        var nodePath = new NodePath(selectedNode, ViewModel.NodePath.Top, true);
                         if (selectedNode.IsFile) {
                               if (NodeDoubleClicked != null)
                                     if (NodeDoubleClicked != null)

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using ObleTor.Clients.Windows.Ui.Adorners;
 using ObleTor.Clients.Windows.Ui.Helpers.DragDrop;
 using ObleTor.Clients.Windows.Ui.ViewModels;
 using ObleTor.Clients.Windows.Util.Api;
@@ -84,7 +83,7 @@ namespace ObleTor.Clients.Windows.Ui.Controls.Navigators {
 
                   if (item != null) {
                         // The path is built from the current top down to the selected tree item.
-                        var nodePath = new NodePath(item, ViewModel.NodePath.Top, exactlyToNode: true);
+                        var nodePath = new NodePath(item, ViewModel.NodePath.Top, true);
 
                         // Strip off last file portion of node path since the file is 
                         // selected and not added to the nodePath for display
@@ -134,7 +133,7 @@ namespace ObleTor.Clients.Windows.Ui.Controls.Navigators {
 
                               var nodePath = new NodePath(node,
                                                             ViewModel.NodePath.Top,
-                                                            exactlyToNode: true);
+                                                            true);
 
                               if (NodeDoubleClicked != null)
                                     NodeDoubleClicked(this,
@@ -155,7 +154,7 @@ namespace ObleTor.Clients.Windows.Ui.Controls.Navigators {
 
                   var nodePath = ViewModel.SelectedNode != null ?
                       new NodePath(ViewModel.SelectedNode,
-                                    ViewModel.NodePath.Top, exactlyToNode: true) :
+                                    ViewModel.NodePath.Top, true) :
                                     ViewModel.NodePath;
 
                   var stopwatch = new Stopwatch();
