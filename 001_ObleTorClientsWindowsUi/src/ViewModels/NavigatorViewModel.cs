@@ -71,7 +71,7 @@ namespace ObleTor.Clients.Windows.Ui.ViewModels
 			try
 			{
 				// Any failure here, including SimpleClient not yet set, is logged, not thrown.
-				System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(simpleClient.Server.Address.AbsoluteUri));
+				System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(simpleClient.Server.Address.AbsoluteUri) { UseShellExecute = true });
 			}
 			catch (Exception e)
 			{
@@ -93,8 +93,8 @@ namespace ObleTor.Clients.Windows.Ui.ViewModels
 		private readonly HistoryItem current = new HistoryItem(new NodePath(true),null);
 		private Stack<HistoryItem> forwardPaths = new Stack<HistoryItem>();
 		/// <summary>
-		/// Snapshot taken after each NavigateTo. When set, PushCurrent pushes it instead of
-		/// `current`, and Back does not refresh it.
+		/// Snapshot taken after each NavigateTo and Back. When set, PushCurrent pushes it instead
+		/// of `current`.
 		/// </summary>
 		private HistoryItem mostRecentlySelectedItem;
 		public List<INode> selectedNodesInternal = new List<INode>();
@@ -104,6 +104,8 @@ namespace ObleTor.Clients.Windows.Ui.ViewModels
 			current.Clear();
 			forwardPaths.Clear();
 			backPaths.Clear();
+			mostRecentlySelectedItem = null;
+			selectedNodesInternal.Clear();
 			PropertyChanged.Raise(this, x => x.SelectedNode);
 			PropertyChanged.Raise(this, x => x.SelectedNodes);
 			PropertyChanged.Raise(this, x => x.HasBackPaths);
@@ -168,6 +170,7 @@ namespace ObleTor.Clients.Windows.Ui.ViewModels
 
 				PropertyChanged.Raise(this, x => x.SelectedNode);
 				PropertyChanged.Raise(this, x => x.SelectedNodes);
+				PropertyChanged.Raise(this, x => x.PreviewButtonEnabled);
 			}
 
 			// A search-result path restores its text and type into the search box; any other path
@@ -221,6 +224,8 @@ namespace ObleTor.Clients.Windows.Ui.ViewModels
 			var next = backPaths.Pop();
 
 			UpdateCurrent(next.NodePath, next.SelectedNode);
+			// The page shown now is what the next Push records.
+			mostRecentlySelectedItem = new HistoryItem(current);
 
 			PropertyChanged.Raise(this, x => x.HasBackPaths);
 			PropertyChanged.Raise(this, x => x.HasForwardPaths);

@@ -121,7 +121,7 @@ namespace ObleTor.Clients.Windows.Ui.Controls.Navigators {
                 }
                 if (listBox != null) {
                     GetItemSourcePropertyDescriptor().RemoveValueChanged(listBox, OnItemsSourceChanged);
-                    nodeList = null;
+                    listBox = null;
                 }
             }
 
@@ -380,7 +380,7 @@ namespace ObleTor.Clients.Windows.Ui.Controls.Navigators {
             } else if (e.Key == Key.Right) {
                 // Right moves into the first child. Its column is found only if it already exists
                 // after UpdateNodePath; otherwise nothing is selected.
-                if (sendingNode.Children.Count > 0) {
+                if (sendingNode.Children != null && sendingNode.Children.Count > 0) {
                     var childNode = sendingNode.Children[0] as INode;
                     UpdateNodePath(childNode);
                     var containingListBox = listContainer.GetFirstDescendent<ListBox>(n => n.Items.Contains(childNode));
