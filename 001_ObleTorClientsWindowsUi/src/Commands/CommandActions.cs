@@ -48,7 +48,7 @@ namespace ObleTor.Clients.Windows.Ui.Commands {
 
                   // This limits removal to nodes whose parent carries the same library id as the
                   // selected node's library.
-                  if (!selectedNode.Parent.LibraryId.Equals(libraryId))
+                  if (selectedNode.Parent == null || !selectedNode.Parent.LibraryId.Equals(libraryId))
                         return null;
 
                   return dataStore.CreateRemoveFromLibraryAction(navigatorViewModel.SelectedNode,
@@ -269,8 +269,10 @@ namespace ObleTor.Clients.Windows.Ui.Commands {
             }
 
             protected override IUserAction CreateAction(object parameter) {
-                  // The parameter is parsed before the data store check. A null parameter or an
-                  // unknown name throws even when no data store is available.
+                  // The parameter is parsed before the data store check; without one there is no
+                  // action. An unknown name throws even when no data store is available.
+                  if (parameter == null)
+                        return null;
                   var actionStyle = ParseClipboardActionStyle(parameter);
 
                   var dataStore = navigatorViewModel.SimpleClient.DataStore;

@@ -42,6 +42,7 @@ namespace ObleTor.Clients.Windows.Ui.Controls
         public DetailsView()
         {
             InitializeComponent();
+            dragDropManager = new GridDragDropManager(DetailsGrid);
         }
 
         public NavigatorViewModel ViewModel
@@ -59,6 +60,7 @@ namespace ObleTor.Clients.Windows.Ui.Controls
             if (selectedNodeObserver != null)
                 selectedNodeObserver.UnregisterHandler(c => c.SelectedNode);
 
+            dragDropManager.ViewModel = ViewModel;
             if (ViewModel != null)
             {
                 selectedNodeObserver = new PropertyObserver<NavigatorViewModel>(ViewModel);

@@ -84,15 +84,14 @@ namespace ObleTor.Clients.Windows.Ui.ViewModels
 
         private void SubscribeToDeviceLibraries()
         {
-            // Subscribe at most once, so that opening the menu again does not attach the handler a
-            // second time and rebuild the list twice per refresh.
-            if (deviceLibraries != null)
-                return;
-
+            // Subscribe once per data store, so that opening the menu again does not attach the
+            // handler a second time, and a new login's store replaces the old one.
             var store = model.SimpleClient.DataStore;
-            if (store == null)
+            if (store == null || store.DeviceLibraries == deviceLibraries)
                 return;
 
+            if (deviceLibraries != null)
+                deviceLibraries.LibrariesRefreshed -= DeviceLibraries_LibrariesRefreshed;
             deviceLibraries = store.DeviceLibraries;
             deviceLibraries.LibrariesRefreshed += DeviceLibraries_LibrariesRefreshed;
         }
@@ -104,14 +103,14 @@ namespace ObleTor.Clients.Windows.Ui.ViewModels
         /// </summary>
         private void DeviceLibraries_LibrariesRefreshed()
         {
-            var readOnly = new List<IDeviceLibrary>();
-            var editable = new List<IDeviceLibrary>();
+            var onDevice = new List<IDeviceLibrary>();
+            var notOnDevice = new List<IDeviceLibrary>();
             
             foreach (var d in deviceLibraries.Libraries) {
                 if (d.IsOnDevice)
-                    readOnly.Add(d);
+                    onDevice.Add(d);
                 else
-                    editable.Add(d);
+                    notOnDevice.Add(d);
             }
 
             // Clear first because newLibraryControl is the same instance shown in the loading
@@ -120,10 +119,10 @@ namespace ObleTor.Clients.Windows.Ui.ViewModels
             AddToLibrarySubItems.Add(newLibraryControl);
             AddToLibrarySubItems.Add(new Separator());
 
-            AddLibraryMenuItems(readOnly);
+            AddLibraryMenuItems(onDevice);
             AddToLibrarySubItems.Add(new Separator());
 
-            AddLibraryMenuItems(editable);
+            AddLibraryMenuItems(notOnDevice);
         }
 
 
