@@ -367,6 +367,7 @@ namespace ObleTor.Clients.Windows.Ui.Controls
             {
                 Owner = Window.GetWindow(this),
                 DataContext = failure,
+                Client = ViewModel.SimpleClient,
             };
             window.ShowDialog();
             window.DataContext = null;

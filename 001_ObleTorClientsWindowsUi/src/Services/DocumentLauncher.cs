@@ -191,6 +191,8 @@ namespace ObleTor.Clients.Windows.Ui.Services
                     // With no error dialog, a failed start throws into the catch below instead of
                     // showing a Windows prompt.
                     processStartInfo.ErrorDialog = false;
+                    // The shell picks the document's application.
+                    processStartInfo.UseShellExecute = true;
                     Process.Start(processStartInfo);
                     logger.Debug("Launched {0}", node);
                     // Recorded only if Process.Start returned without throwing.
@@ -199,7 +201,7 @@ namespace ObleTor.Clients.Windows.Ui.Services
                 }
                 catch (Exception e)
                 {
-                    logger.ErrorException("Unable to launch {0}", e);
+                    logger.ErrorException(string.Format("Unable to launch {0}", node), e);
                     CleanUp();
                 }
             }
@@ -226,7 +228,7 @@ namespace ObleTor.Clients.Windows.Ui.Services
         /// </summary>
         public void Launch(INode node, LaunchType launchType)
         {
-            if (!node.IsOpenInAllowed)
+            if (launchType == LaunchType.Open && !node.IsOpenInAllowed)
             {
                 logger.Debug("OpenIn not allowed on {0}", node);
                 return;
@@ -276,6 +278,7 @@ namespace ObleTor.Clients.Windows.Ui.Services
     {
         public string Path { get; private set; }
         public INode Node { get; private set; }
+        private string rootPath;
 
         public NodeDataFile(INode node)
         {
@@ -312,6 +315,7 @@ namespace ObleTor.Clients.Windows.Ui.Services
                     "NonSecure",
                     Guid.NewGuid().ToString());
 
+                rootPath = rootDocumentPath;
                 var filePath = node.GetFileName(rootDocumentPath, true);
 
                 // Creates the directory of the file path itself, which may lie below the GUID
@@ -342,7 +346,8 @@ namespace ObleTor.Clients.Windows.Ui.Services
                     logger.Trace("Deleting {0}", Path);
                     // The read-only flag is cleared first so that it does not block deletion.
                     File.SetAttributes(Path, File.GetAttributes(Path) & ~FileAttributes.ReadOnly);
-                    BackgroundDeleter.DeleteDirectory(System.IO.Path.GetDirectoryName(Path), true, 1.Seconds());
+                    // The whole GUID folder goes, with the parent folder the file may lie in.
+                    BackgroundDeleter.DeleteDirectory(rootPath, true, 1.Seconds());
                     // Cleared only after the delete is handed off, so a later Dispose or the
                     // finalizer tries again if this one throws.
                     Path = null;

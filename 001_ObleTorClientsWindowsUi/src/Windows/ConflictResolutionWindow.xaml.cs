@@ -27,6 +27,8 @@ namespace ObleTor.Clients.Windows.Ui.Windows
 			}
 		}
 		
+		public ISimpleClient Client { get; set; }
+
 		public IUploadFailure Model {
 			get { return DataContext as IUploadFailure; }
 			set { DataContext = value; }
@@ -87,9 +89,9 @@ namespace ObleTor.Clients.Windows.Ui.Windows
 		}
 		
 		private void DeleteButton_Click(object sender, RoutedEventArgs e) {
-			var message = "Really delete your document and replace it\r\n with the version on the server?";
+			var message = "Really delete your changed document?\r\nYour changes will be lost.";
 			if (Model.ClientSidePath != null && Model.ServerSidePath != null) {
-				message = String.Format("Uploading to {0}\r\n\r\nReally delete your document '{1}' and replace it\r\n with the version on the server?", Model.ServerSidePath.Bottom.ChannelPath, Model.ClientSidePath.Bottom.Title);
+				message = String.Format("Uploading to {0}\r\n\r\nReally delete your changed document '{1}'?\r\nYour changes will be lost.", Model.ServerSidePath.Bottom.ChannelPath, Model.ClientSidePath.Bottom.Title);
 			}
 			var messageBox = new MessageBoxExViewModel(
 				message,
@@ -111,7 +113,7 @@ namespace ObleTor.Clients.Windows.Ui.Windows
 		private void MoveButton_Click(object sender, RoutedEventArgs e) {
 			var dialog = new MoveFileWindow();
 			dialog.Owner = this;
-			var viewModel = new MoveFileViewModel(Model);
+			var viewModel = new MoveFileViewModel(Model, Client);
 			dialog.DataContext = viewModel;
 			bool result = dialog.ShowDialog().Value;
 			// True means the move dialog handled the failure, so this window closes without

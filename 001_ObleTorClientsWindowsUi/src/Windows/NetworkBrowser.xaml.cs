@@ -83,7 +83,7 @@ namespace ObleTor.Clients.Windows.Ui.Windows
 			var client = this.DataContext as ISimpleClient;
 
 			this.NetworkBrowse = new ObleTor.Clients.Windows.Ui.ViewModels.NavigatorViewModel(
-				new NodePath( client.DataStore.BrowseSourceLocationsRoot, true ) );
+				new NodePath( client.DataStore.BrowseSourceLocationsRoot, true ) ) { SimpleClient = client };
 
 			this.NetworkBrowse.EnableCheckboxSelection = true;
 			// The XAML binds the navigator's DataContext to NetworkBrowse, which is only created

@@ -21,6 +21,8 @@ namespace ObleTor.Clients.Windows.Ui.Controls.Previewers
             var bitmap = new BitmapImage();
             bitmap.BeginInit();
             bitmap.StreamSource = stream;
+            // Decoded at once, as the stream is disposed when this returns.
+            bitmap.CacheOption = BitmapCacheOption.OnLoad;
             bitmap.EndInit();
 
             ContentArea.Source = bitmap;

@@ -156,14 +156,18 @@ namespace ObleTor.Clients.Windows.Ui.Controls.Previewers
                 return;
 
             // Subscribing before the extension and stream checks lets a later NodeData change
-            // retry the load.
+            // retry the load; removing first keeps one subscription across reloads.
+            Node.PropertyChanged -= OnNodePropertyChanged;
             Node.PropertyChanged += OnNodePropertyChanged;
 
             if (Node.FileExtension == null)
                 return;
 
+            if (nodeData != null)
+                nodeData.PropertyChanged -= OnNodeDataPropertyChanged;
             nodeData = Node.NodeData;
-            // Assumes NodeData is non-null whenever FileExtension is set.
+            if (nodeData == null)
+                return;
             nodeData.PropertyChanged += OnNodeDataPropertyChanged;
 
             IO.Stream stream = nodeData.Stream;

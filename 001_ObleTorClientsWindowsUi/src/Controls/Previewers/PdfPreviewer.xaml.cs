@@ -24,10 +24,14 @@ namespace ObleTor.Clients.Windows.Ui.Controls.Previewers
             }
             catch (Exception e)
             {
-                Host.Visibility = System.Windows.Visibility.Collapsed;
-                Error.Visibility = System.Windows.Visibility.Visible;
-                Error.Text = "An error has occurred, ObleTor is unable to generate a preview.";
-                logger.Error("An error has occurred, ObleTor is unable to generate a preview.", e);
+                if (Host != null)
+                    Host.Visibility = System.Windows.Visibility.Collapsed;
+                if (Error != null)
+                {
+                    Error.Visibility = System.Windows.Visibility.Visible;
+                    Error.Text = "An error has occurred, ObleTor is unable to generate a preview.";
+                }
+                logger.ErrorException("An error has occurred, ObleTor is unable to generate a preview.", e);
             }
         }
 
