@@ -103,6 +103,17 @@ namespace TokenBoxPrototype
 					SelectedObject = null;
 				} ) );
 		}
+		/// <summary>
+		/// Offers the suggestions for what is typed so far.
+		/// </summary>
+		private void Input_TextChanged(object sender, System.Windows.Controls.TextChangedEventArgs e)
+		{
+			if (Input.SelectedItem != null || string.IsNullOrEmpty(Input.Text))
+				return;
+			Input.ItemsSource = GetSuggestions(Input.Text);
+			Input.IsDropDownOpen = Input.HasItems;
+		}
+
 		private void TokenBox_Delete(object sender, System.Windows.Input.ExecutedRoutedEventArgs e)
 		{
 			// Since we removed targetting the remove button and we removed

@@ -81,7 +81,10 @@ namespace ObleTor.Clients.Windows.Ui.Windows
 			if (!e.Cancel && EditLibraryViewModel != null) {
 				EditLibraryViewModel.Dispose();
 			}
-			DeviceLibraries.LibrariesRefreshed -= OnLibrariesRefreshed;
+			if (!e.Cancel) {
+				DeviceLibraries.LibrariesRefreshed -= OnLibrariesRefreshed;
+			}
+			base.OnClosing(e);
 		}
 		
 		protected override void OnSourceInitialized(EventArgs e)
@@ -131,6 +134,8 @@ namespace ObleTor.Clients.Windows.Ui.Windows
 				// Stays true until OnSaveNewLibrarySuccess or OnSaveNewLibraryFailure clears it.
 				OperationInProgress = true;
 				viewModelBeingCreated.SaveLibrary();
+			} else {
+				evmlvm.Dispose();
 			}
 		}
 		
@@ -164,6 +169,11 @@ namespace ObleTor.Clients.Windows.Ui.Windows
 			// clears.
 			SaveLibrary = null;
 			if (EditLibraryViewModel != null) {
+				EditLibraryViewModel.SaveLibrarySuccess -= OnSaveLibrarySuccess;
+				EditLibraryViewModel.SaveLibraryFailure -= OnSaveLibraryFailure;
+				EditLibraryViewModel.DeleteLibrarySuccess -= OnDeleteLibrarySuccess;
+				EditLibraryViewModel.DeleteLibraryFailure -= OnDeleteLibraryFailure;
+				EditLibraryViewModel.PropertyChanged -= OnEditLibraryPropertyChanged;
 				EditLibraryViewModel.Dispose();
 			}
 			EditLibraryViewModel = null;
@@ -178,7 +188,7 @@ namespace ObleTor.Clients.Windows.Ui.Windows
 				
 				SaveLibrary = new SaveLibraryCommand(EditLibraryViewModel);
 				var path = new NodePath(new NodeFacade(EditLibraryViewModel.LibraryContents), true);
-				LibraryContentsNavigator = new NavigatorViewModel(path);
+				LibraryContentsNavigator = new NavigatorViewModel(path) { SimpleClient = Client };
 				
 				SharedTokens = new ObservableCollection<object>();
 				foreach (IUserOrGroup ig in EditLibraryViewModel.Library.Shares) {
@@ -325,24 +335,27 @@ namespace ObleTor.Clients.Windows.Ui.Windows
 			}
 			// The navigator is rebuilt so it shows the changed contents.
 			var path = new NodePath(new NodeFacade(EditLibraryViewModel.LibraryContents), true);
-			LibraryContentsNavigator = new NavigatorViewModel(path);
+			LibraryContentsNavigator = new NavigatorViewModel(path) { SimpleClient = Client };
 			NotifyPropertyChanged("LibraryContentsNavigator");
 		}
 		
 		void RemoveFromLibrary_Click(object sender, RoutedEventArgs e)
 		{
-			if (LibraryContents.ViewModel.SelectedNode != null) {
-				EditLibraryViewModel.RemoveLibraryChannelNode(LibraryContents.SelectedIndex);
+			// The selected node is removed by its place among the library's own nodes, so a node of a
+			// sub-folder the list has opened removes nothing.
+			var index = EditLibraryViewModel.LibraryContents.IndexOf(LibraryContents.ViewModel.SelectedNode);
+			if (index >= 0) {
+				EditLibraryViewModel.RemoveLibraryChannelNode(index);
 			}
 			var path = new NodePath(new NodeFacade(EditLibraryViewModel.LibraryContents), true);
-			LibraryContentsNavigator = new NavigatorViewModel(path);
+			LibraryContentsNavigator = new NavigatorViewModel(path) { SimpleClient = Client };
 			NotifyPropertyChanged("LibraryContentsNavigator");
 		}
 		
 		void OnEditLibraryPropertyChanged(object sender, PropertyChangedEventArgs e) {
 			if (e.PropertyName == "LibraryContents") {
 				var path = new NodePath(new NodeFacade(EditLibraryViewModel.LibraryContents), true);
-				LibraryContentsNavigator = new NavigatorViewModel(path);
+				LibraryContentsNavigator = new NavigatorViewModel(path) { SimpleClient = Client };
 				NotifyPropertyChanged("LibraryContentsNavigator");
 			}
 		}

@@ -94,9 +94,12 @@ namespace ObleTor.Clients.Windows.Ui.Windows.UserActions
 
         private void EmailButton_Click(object sender, RoutedEventArgs e)
         {
-            // The text is escaped so the body forms a valid mailto URI. Process.Start hands it to
-            // the default mail handler.
-            Process.Start(Uri.EscapeUriString("mailto:?body=" + CreateLinkAction.Result.EmailText));
+            // The text is escaped so the body forms a valid mailto URI. The shell hands it to the
+            // default mail handler.
+            if (CreateLinkAction.Result != null)
+            {
+                Process.Start(new ProcessStartInfo("mailto:?body=" + Uri.EscapeDataString(CreateLinkAction.Result.EmailText)) { UseShellExecute = true });
+            }
         }
 
         private void CopyLinkBtn_Click(object sender, RoutedEventArgs e)

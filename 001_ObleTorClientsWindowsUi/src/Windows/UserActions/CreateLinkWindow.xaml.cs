@@ -17,8 +17,9 @@ namespace ObleTor.Clients.Windows.Ui.Windows.UserActions
         /// </summary>
         public object Convert(object[] values, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            var isChecked = (bool) values[0];
-            var isEnabled = (bool) values[1];
+            // While a binding is not yet set its value is unset, which counts as unchecked.
+            var isChecked = values[0] is bool && (bool) values[0];
+            var isEnabled = values[1] is bool && (bool) values[1];
 
             return isChecked && isEnabled;
         }
