@@ -156,6 +156,13 @@ namespace ObleTor.Tests.Core
             Assert.IsTrue(client.HandleUri(new Uri("obletor://open?path=/Reports/q1.txt")));
 
             CollectionAssert.AreEqual(new[] { "Documents", "Reports", "q1.txt" }, navigated.Select(n => n.Title));
+
+            client.Logout();
+            navigated = null;
+            Assert.IsTrue(client.HandleUri(new Uri("obletor://open?path=/Reports")));
+            Assert.IsNull(navigated, "not before the login");
+            Assert.IsTrue(client.Login("demo", "demo", server.Address));
+            CollectionAssert.AreEqual(new[] { "Documents", "Reports" }, navigated.Select(n => n.Title));
         }
     }
 }

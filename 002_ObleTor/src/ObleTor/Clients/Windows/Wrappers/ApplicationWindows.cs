@@ -23,6 +23,7 @@ namespace ObleTor.Clients.Windows.Wrappers
         private readonly TimerManager timers = new TimerManager();
         private string password;
         private TimerHandle reconnect;
+        private Uri pendingUri;
 
         public ApplicationWindows(string applicationName)
         {
@@ -195,6 +196,10 @@ namespace ObleTor.Clients.Windows.Wrappers
             IsLoggedIn = true;
             EventBus.Raise("loginSuccess");
             EventBus.Raise("dataStoreAvailable");
+            var uri = pendingUri;
+            pendingUri = null;
+            if (uri != null)
+                HandleUri(uri);
         }
 
         private bool Fail(string status, string message)
@@ -273,12 +278,17 @@ namespace ObleTor.Clients.Windows.Wrappers
 
         /// <summary>
         /// A URI that names a path on the server (?path=/a/b or the URI's own path) asks the UI to
-        /// navigate there once logged in.
+        /// navigate there once logged in; before that it waits for the login.
         /// </summary>
         public bool HandleUri(Uri uri)
         {
-            if (uri == null || !IsLoggedIn)
+            if (uri == null)
                 return false;
+            if (!IsLoggedIn)
+            {
+                pendingUri = uri;
+                return true;
+            }
             var query = System.Web.HttpUtility.ParseQueryString(uri.Query);
             var path = query["path"] ?? Uri.UnescapeDataString(uri.AbsolutePath);
             if (string.IsNullOrEmpty(path))
