@@ -43,13 +43,7 @@ namespace ObleTor.Tests.Core
 
         private static void RunAction(SimpleClient client, IUserAction action)
         {
-            var finished = new ManualResetEventSlim();
-            UserActionDelegate done = a => finished.Set();
-            client.UserActionFinished += done;
-            Assert.IsTrue(action.CanExecute(null));
-            action.Execute(null);
-            Assert.IsTrue(finished.Wait(TimeSpan.FromSeconds(10)));
-            client.UserActionFinished -= done;
+            UserActionTests.Run(client, action);
             Assert.IsTrue(action.HasSucceeded, action.ErrorMessage);
         }
 

@@ -50,6 +50,11 @@ namespace ObleTor.Tests.Core
         /// </summary>
         private List<string> Run(IUserAction action, Action<IUserAction> answer = null)
         {
+            return Run(client, action, answer);
+        }
+
+        internal static List<string> Run(SimpleClient client, IUserAction action, Action<IUserAction> answer = null)
+        {
             var events = new List<string>();
             var finished = new ManualResetEventSlim();
             UserActionDelegate interaction = a => { events.Add("interaction"); if (answer != null) answer(a); };
