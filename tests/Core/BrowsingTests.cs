@@ -131,8 +131,24 @@ namespace ObleTor.Tests.Core
         }
 
         [Test]
+        public void ASearchNodeIsTitledByItsTextForTheScopeButtonsToSearchAgain()
+        {
+            Assert.AreEqual("Q1", client.DataStore.RootNode.SearchServer("Q1").Title);
+        }
+
+        [Test]
+        public void ASearchNodeKeepsItsHitsAfterACollection()
+        {
+            var found = client.DataStore.RootNode.SearchServer("q1");
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            CollectionAssert.AreEqual(new[] { "q1.txt" }, ChildrenOf(found).Select(n => n.Title));
+        }
+
+        [Test]
         public void APolicyChangeOnTheServerReachesGlobalSecurityPolicyChanged()
         {
+            WaitFor(() => client.DataStore.DeviceLibraries.LoadingInfo.IsLoaded);
             var changes = 0;
             client.SecurityPolicy.GlobalSecurityPolicyChanged += policy => changes++;
             server.EditState(state =>

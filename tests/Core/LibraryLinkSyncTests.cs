@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
+using System.Text.Json.Nodes;
 using System.Threading;
 using NUnit.Framework;
 using ObleTor.Clients.Windows.Api;
@@ -49,6 +50,7 @@ namespace ObleTor.Tests.Core
 
         private IDeviceLibrary RefreshedLibrary(string name)
         {
+            WaitFor(() => !client.DataStore.DeviceLibraries.LoadingInfo.IsLoading);
             var refreshed = new ManualResetEventSlim();
             Action onRefreshed = () => refreshed.Set();
             client.DataStore.DeviceLibraries.LibrariesRefreshed += onRefreshed;
@@ -105,6 +107,18 @@ namespace ObleTor.Tests.Core
         }
 
         [Test]
+        public void TheDeviceLibrariesAreListedOnceLoggedIn()
+        {
+            server.EditState(state => state["libraries"].AsArray().Add(new JsonObject
+            {
+                ["id"] = 1, ["name"] = "Quarterly", ["owner"] = "demo", ["nodes"] = new JsonArray("/Reports/q1.txt"), ["shares"] = new JsonArray()
+            }));
+            LogIn();
+            WaitFor(() => client.DataStore.DeviceLibraries.Libraries.Count == 1);
+            Assert.AreEqual("Quarterly", client.DataStore.DeviceLibraries.Libraries[0].Name);
+        }
+
+        [Test]
         public void ALinkServesTheDocument()
         {
             LogIn();
@@ -118,6 +132,22 @@ namespace ObleTor.Tests.Core
             Assert.IsNull(action.ErrorMessage);
             using (var http = new HttpClient())
                 Assert.AreEqual("one", http.GetStringAsync(action.Result.FullUrl).GetAwaiter().GetResult());
+        }
+
+        [Test]
+        public void ResetKeepsTheExpiryAndUsageLimitTheCreateLinkWindowBinds()
+        {
+            LogIn();
+            var options = client.DataStore.CreateLinkAction(Child(reports, "q1.txt")).CreateLinkOptions;
+            options.LinkExpiryDays = 2;
+            options.PasswordUsageLimit = 3;
+            options.AuthLevel = "PROTECTED";
+
+            options.Reset();
+
+            Assert.AreEqual(2, options.LinkExpiryDays);
+            Assert.AreEqual(3, options.PasswordUsageLimit);
+            Assert.AreEqual("PRIVATE", options.AuthLevel);
         }
 
         [Test]

@@ -139,6 +139,8 @@ namespace ObleTor.Clients.Windows.Api
         private void OnDataStoreAvailable()
         {
             this.dataStore = new DataStoreWrapper(application);
+            // The device libraries are there for the library window and menus from the start.
+            this.dataStore.DeviceLibraries.Refresh();
             this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("IsDataStoreAvailable"));
             this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("DataStore"));
             this.DataStoreAvailable?.Invoke();

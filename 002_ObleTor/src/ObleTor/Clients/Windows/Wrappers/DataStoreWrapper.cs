@@ -56,20 +56,21 @@ namespace ObleTor.Clients.Windows.Wrappers
         /// </summary>
         internal NodeWrapper GetNode(NodeIdentity identity, NodeResource resource, INode parent)
         {
+            NodeWrapper node;
             lock (nodes)
             {
                 WeakReference<NodeWrapper> reference;
-                NodeWrapper node;
-                if (nodes.TryGetValue(identity, out reference) && reference.TryGetTarget(out node) && node.Parent == parent)
+                if (!nodes.TryGetValue(identity, out reference) || !reference.TryGetTarget(out node) || node.Parent != parent)
                 {
-                    if (resource != null && !node.Resource.SameAs(resource))
-                        Application.EventBus.RaiseFor(identity, "nodePropertiesUpdated", resource);
+                    node = new NodeWrapper(this, identity, resource ?? new NodeResource(null), parent);
+                    nodes[identity] = new WeakReference<NodeWrapper>(node);
                     return node;
                 }
-                node = new NodeWrapper(this, identity, resource ?? new NodeResource(null), parent);
-                nodes[identity] = new WeakReference<NodeWrapper>(node);
-                return node;
             }
+            // Raised outside the lock: the event bus waits for the UI thread, which may wait for the lock.
+            if (resource != null && !node.Resource.SameAs(resource))
+                Application.EventBus.RaiseFor(identity, "nodePropertiesUpdated", resource);
+            return node;
         }
 
         /// <summary>
@@ -451,6 +452,9 @@ namespace ObleTor.Clients.Windows.Wrappers
         public virtual IUserAction CreatePasteAction(INode destination)
         {
             var clipboard = Clipboard;
+            var files = Application.Dispatcher == null ? null : NodeDragData.ClipboardFiles();
+            if (files != null)
+                return new DropAction(this, destination, null, files, ClipboardActionStyle.Copy);
             return new PasteAction(this, destination, clipboard == null ? null : clipboard.Nodes, clipboard == null ? ClipboardActionStyle.Copy : clipboard.Style);
         }
         public virtual IUserAction CreatePreviewAction(INode node) { return new NodeEventAction(this, node, "showQuicklookWindow"); }

@@ -11,6 +11,8 @@ namespace ObleTor.Clients.Windows.Wrappers
     {
         public CreateLinkOptions()
         {
+            LinkExpiryDays = 7;
+            PasswordUsageLimit = 5;
             Reset();
         }
 
@@ -21,10 +23,12 @@ namespace ObleTor.Clients.Windows.Wrappers
         public long ExpiresInSecondsFromNow { get; set; }
         public long ProtectedLoginLimit { get; set; }
 
+        /// <summary>
+        /// Clears the choices made for the last link; the expiry and usage limit that the window
+        /// binds keep what was typed.
+        /// </summary>
         public void Reset()
         {
-            LinkExpiryDays = 7;
-            PasswordUsageLimit = 5;
             AuthLevel = "PRIVATE";
             NotifyLinkCreatorOnDownload = false;
             ExpiresInSecondsFromNow = 0;

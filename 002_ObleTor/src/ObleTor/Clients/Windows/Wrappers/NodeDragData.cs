@@ -16,10 +16,34 @@ namespace ObleTor.Clients.Windows.Wrappers
 
         public static void StartDrag(IList<INode> nodes)
         {
+            new DragDataObjectSource().SetDataObject(DataFor(nodes));
+        }
+
+        /// <summary>
+        /// Cut and Copy put the same data as a drag on the system clipboard.
+        /// </summary>
+        public static void CopyToClipboard(IList<INode> nodes)
+        {
+            new ClipboardDataObjectSource().SetDataObject(DataFor(nodes));
+        }
+
+        /// <summary>
+        /// The files on the system clipboard when it holds files rather than this client's nodes.
+        /// </summary>
+        public static List<string> ClipboardFiles()
+        {
+            var data = new ClipboardDataObjectSource().GetDataObject();
+            if (data == null || !data.GetDataPresent(DataFormats.FileDrop) || data.GetDataPresent(NodesFormat))
+                return null;
+            return ((string[])data.GetData(DataFormats.FileDrop)).ToList();
+        }
+
+        private static DataObject DataFor(IList<INode> nodes)
+        {
             var data = new DataObject();
             data.SetData(NodesFormat, string.Join("\n", nodes.Select(n => n.ChannelPath)));
             data.SetText(string.Join("\n", nodes.Select(n => n.Title)));
-            new DragDataObjectSource().SetDataObject(data);
+            return data;
         }
 
         public static DropAction CreateDrop(DataStoreWrapper store, INode node, IDataObject dropData, ClipboardActionStyle style)

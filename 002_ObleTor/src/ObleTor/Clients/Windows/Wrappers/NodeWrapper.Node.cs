@@ -29,6 +29,7 @@ namespace ObleTor.Clients.Windows.Wrappers
     partial class NodeWrapper
     {
         private static EventBusWrapper staticSubscriptionsBus;
+        private NodeListWrapper searchResults;
 
         /// <summary>
         /// A node of the data store; nodes of the same identity share the events raised for it.
@@ -117,7 +118,7 @@ namespace ObleTor.Clients.Windows.Wrappers
                     case NodeKind.Documents: return "Documents";
                     case NodeKind.LibrariesRoot: return "Libraries";
                     case NodeKind.SourcesRoot: return "Source Locations";
-                    case NodeKind.Search: return string.Format("Search for '{0}'", nodeId.SearchText);
+                    case NodeKind.Search: return nodeId.SearchText;
                     default: return node.Name;
                 }
             }
@@ -382,9 +383,13 @@ namespace ObleTor.Clients.Windows.Wrappers
             return Store.SearchServer("documents", "/", text, SearchType.Server);
         }
 
+        /// <summary>
+        /// A search node holds its hits itself: nothing could fetch them again.
+        /// </summary>
         internal void SetSearchResults(IList<INode> results)
         {
-            children.SetTarget(new NodeListWrapper(this, results));
+            searchResults = new NodeListWrapper(this, results);
+            children.SetTarget(searchResults);
         }
 
         private void ReleaseUnmanagedResources()

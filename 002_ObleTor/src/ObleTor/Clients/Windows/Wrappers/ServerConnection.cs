@@ -80,7 +80,7 @@ namespace ObleTor.Clients.Windows.Wrappers
                     global::LogContent.Log("http", VALDENIX.Channel.EMessageLevel.Trace, "{0} {1}", request.Method, new Uri(Address, request.RequestUri));
                     response = http.Send(request, HttpCompletionOption.ResponseHeadersRead);
                 }
-                catch (HttpRequestException e)
+                catch (Exception e) when (e is HttpRequestException || e.InnerException is TimeoutException)
                 {
                     // A certificate the user has not seen yet is put to the user once, and the
                     // request tried again when it is accepted.
@@ -91,6 +91,9 @@ namespace ObleTor.Clients.Windows.Wrappers
                     global::LogContent.Log("http", VALDENIX.Channel.EMessageLevel.Warning, "{0} unreachable: {1}", Address, e.Message);
                     if (Application.Connection == this)
                         Application.OnServerUnreachable();
+                    // A server that does not answer in time is as unreachable as one that refuses.
+                    if (e.InnerException is TimeoutException)
+                        throw new HttpRequestException(e.Message, e);
                     throw;
                 }
                 CheckPolicyVersion(response);

@@ -29,7 +29,6 @@ namespace ObleTor.Clients.Windows.Wrappers
             fields = status != "info" ? new List<IUploadFailureField>() : new List<IUploadFailureField>
             {
                 new UploadFailureField("Leave as checked out", UploadFailureFieldType.LeaveAsCheckedOut, false),
-                new UploadFailureField("Submit as major version", UploadFailureFieldType.SubmitAsMajor, false),
                 new UploadFailureField("Log message", UploadFailureFieldType.LogMessage, "")
             };
         }

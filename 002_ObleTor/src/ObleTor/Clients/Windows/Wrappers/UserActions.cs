@@ -76,6 +76,10 @@ namespace ObleTor.Clients.Windows.Wrappers
                 {
                     ErrorMessage = Failure("UnknownError");
                 }
+                catch (Exception e)
+                {
+                    ErrorMessage = e.Message;
+                }
                 store.Application.EventBus.Raise("userActionFinished", this);
             });
         }
@@ -124,7 +128,8 @@ namespace ObleTor.Clients.Windows.Wrappers
     }
 
     /// <summary>
-    /// Puts the nodes on the client's clipboard, to be moved (Cut) or copied (Copy) by a paste.
+    /// Puts the nodes on the client's clipboard, and on the system clipboard when there is a UI,
+    /// to be moved (Cut) or copied (Copy) by a paste.
     /// </summary>
     internal class CutCopyAction : UserActionBase
     {
@@ -146,6 +151,8 @@ namespace ObleTor.Clients.Windows.Wrappers
         protected override void Run()
         {
             store.Clipboard = new NodeClipboard(nodes, style);
+            if (store.Application.Dispatcher != null)
+                store.Application.Post(() => NodeDragData.CopyToClipboard(nodes));
         }
     }
 
@@ -370,7 +377,7 @@ namespace ObleTor.Clients.Windows.Wrappers
     }
 
     /// <summary>
-    /// Drags nodes out: the nodes go on the drag data (with their files, for other programs).
+    /// Drags nodes out: the nodes go on the drag data, with their titles as text for other programs.
     /// </summary>
     internal class DragAction : UserActionBase
     {
