@@ -1,4 +1,5 @@
 using System;
+using NLog;
 
 namespace ObleTor.Clients.Windows.Ui
 {
@@ -9,29 +10,38 @@ namespace ObleTor.Clients.Windows.Ui
 	/// </summary>
 	public class StartupOptions
 	{
+		private static readonly Logger logger = LogManager.GetCurrentClassLogger();
+
 		public const string DefaultApplicationName = "ObleTor";
 
+		/// <summary>
+		/// An argument that is not known, or an option without its value, is logged and left out.
+		/// </summary>
 		public StartupOptions(string[] args)
 		{
 			ApplicationName = DefaultApplicationName;
 			for (int i = 0; i < args.Length; i++)
 			{
+				Uri uri;
 				switch (args[i])
 				{
 					case "--server":
-						Server = new Uri(Value(args, ++i, "--server"));
+						if (Uri.TryCreate(Value(args, ++i), UriKind.Absolute, out uri))
+							Server = uri;
+						else
+							logger.Warn("Ignoring --server without a server address");
 						break;
 					case "--wipe":
 						WipeAll = true;
 						break;
 					case "--name":
-						ApplicationName = Value(args, ++i, "--name");
+						ApplicationName = Value(args, ++i) ?? ApplicationName;
 						break;
 					default:
-						Uri uri;
-						if (!Uri.TryCreate(args[i], UriKind.Absolute, out uri))
-							throw new ArgumentException("Unknown argument: " + args[i]);
-						OpenUri = uri;
+						if (Uri.TryCreate(args[i], UriKind.Absolute, out uri))
+							OpenUri = uri;
+						else
+							logger.Warn("Ignoring unknown argument {0}", args[i]);
 						break;
 				}
 			}
@@ -42,11 +52,12 @@ namespace ObleTor.Clients.Windows.Ui
 		public bool WipeAll { get; private set; }
 		public Uri Server { get; private set; }
 
-		private static string Value(string[] args, int index, string option)
+		private static string Value(string[] args, int index)
 		{
-			if (index >= args.Length)
-				throw new ArgumentException(option + " needs a value");
-			return args[index];
+			if (index < args.Length)
+				return args[index];
+			logger.Warn("Ignoring {0} without a value", args[index - 1]);
+			return null;
 		}
 	}
 }

@@ -1,6 +1,6 @@
 // Stand-in for Outlook's interop types (Outlook is a host program that can't be had here): the
-// members the document launcher calls to attach a document to a new e-mail. Outlook itself is
-// reached through COM on Windows.
+// members the document launcher calls to attach a document to a new e-mail. These interfaces
+// carry no COM identity, so on Windows Outlook's own interop assembly takes this file's place.
 using System;
 
 namespace Microsoft.Office.Interop.Outlook

@@ -24,8 +24,12 @@ namespace ObleTor.Tests.Ui
             Assert.IsFalse(defaults.WipeAll);
             Assert.IsNull(defaults.OpenUri);
 
-            Assert.Throws<ArgumentException>(() => new StartupOptions(new[] { "--server" }));
-            Assert.Throws<ArgumentException>(() => new StartupOptions(new[] { "not a uri" }));
+
+            var unknown = new StartupOptions(new[] { "not a uri", "--wipe", "--name" });
+            Assert.IsTrue(unknown.WipeAll);
+            Assert.IsNull(unknown.OpenUri);
+            Assert.AreEqual("ObleTor", unknown.ApplicationName);
+            Assert.IsNull(new StartupOptions(new[] { "--server" }).Server);
         }
 
         [Test]

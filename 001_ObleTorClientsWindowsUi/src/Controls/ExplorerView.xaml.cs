@@ -26,7 +26,9 @@ namespace ObleTor.Clients.Windows.Ui.Controls
         const NavigatorType defaultNavigatorType = NavigatorType.ColumnViewNavigator;
         private static Logger logger = LogManager.GetCurrentClassLogger();
         private INavigator navigationControl;
+        private NavigatorType navigatorType = defaultNavigatorType;
         private PropertyObserver<NavigatorViewModel> viewModelObserver;
+        private PropertyObserver<NodePath> nodePathObserver;
 
         /// <summary>
         /// Initializes a new instance of the <see cref="ExplorerView"/> class.
@@ -35,6 +37,7 @@ namespace ObleTor.Clients.Windows.Ui.Controls
             : base()
         {
             InitializeComponent();
+            setToolbarHighlights();
             // The DataContext is not set yet here, so this normally neither loads a navigator nor
             // pushes anything.
             SetNodePath(null);
@@ -87,6 +90,29 @@ namespace ObleTor.Clients.Windows.Ui.Controls
             // Runs after the new model is in place so the watcher observes it and not the previous
             // one.
             RegisterSelectedNodeWatcher();
+
+            if (nodePathObserver != null)
+                nodePathObserver.UnregisterHandler(path => path.IsEmpty);
+            nodePathObserver = new PropertyObserver<NodePath>(ViewModel.NodePath)
+                .RegisterHandler(path => path.IsEmpty, path => ShowWelcomeOrNavigator());
+            ShowWelcomeOrNavigator();
+        }
+
+        /// <summary>
+        /// While the path is empty the container shows the welcome screen; a path shows the
+        /// navigator of the chosen type, made on the first one.
+        /// </summary>
+        private void ShowWelcomeOrNavigator()
+        {
+            if (ViewModel == null || ViewModel.NodePath.IsEmpty)
+            {
+                welcomeScreen.ViewModel = ViewModel;
+                NavigatorContainer.Content = welcomeScreen;
+                return;
+            }
+            if (navigationControl == null)
+                LoadNavigationControl(navigatorType);
+            NavigatorContainer.Content = navigationControl;
         }
 
         // Watches the view model's SelectedNode and refreshes the node
@@ -155,7 +181,7 @@ namespace ObleTor.Clients.Windows.Ui.Controls
             // one, but it is still passed to Push whenever a view model exists.
             if (nodePath != null && navigationControl == null)
             {
-                LoadNavigationControl();
+                LoadNavigationControl(navigatorType);
             }
 
             if(ViewModel != null)
@@ -231,6 +257,8 @@ namespace ObleTor.Clients.Windows.Ui.Controls
             // assigned after the replacement.
             ReplaceNavigationControl(navigatorType);
             navigationControl.DataContext = ViewModel;
+            this.navigatorType = navigatorType;
+            ShowWelcomeOrNavigator();
         }
 
 
@@ -268,8 +296,8 @@ namespace ObleTor.Clients.Windows.Ui.Controls
             {
                 navigationControl.NodeDoubleClicked -= NavigationControl_NodeDoubleClicked;
                 NavigatorContainer.Content = null;
-                // With the field cleared, the next non-null path or DataStoreAvailable builds a
-                // fresh column navigator.
+                // With the field cleared, the next path that is not empty builds a fresh
+                // navigator of the chosen type.
                 navigationControl = null;
             }
         }
@@ -376,12 +404,8 @@ namespace ObleTor.Clients.Windows.Ui.Controls
 
         private void OnDataStoreAvailable()
         {
-            // Keeps an existing navigator; only a missing one is replaced by the default column
-            // view.
-            if (navigationControl == null)
-            {
-                LoadNavigationControl();
-            }
+            // The welcome screen shows until the first path; that path brings the navigator.
+            ShowWelcomeOrNavigator();
         }
 
         private void OnCreateNewLibraryWithNode(INode node)
@@ -391,8 +415,8 @@ namespace ObleTor.Clients.Windows.Ui.Controls
 
         private void OnLoggedOut()
         {
-            // The model is cleared before the navigator is removed; a later DataStoreAvailable or
-            // path recreates the navigator.
+            // The model is cleared before the navigator is removed; a later path recreates the
+            // navigator.
             ViewModel.Clear();
 
             RemoveNavigatorControl();

@@ -37,7 +37,17 @@ namespace ObleTor.Clients.Windows.Ui.Controls
 		public void ParentNode_MouseDown(object sender, MouseEventArgs args)
 		{
 			var node = sender as AdvTreeNode;
+			// A press on an entry below the row is that entry's own, and a row that is no group
+			// is an entry itself.
+			if (node.ContainerFromElement(args.OriginalSource as DependencyObject) != null)
+				return;
+			if (!((INode)node.Item).ShowsChildrenInMenu)
+			{
+				ChildNode_MouseDown(sender, args);
+				return;
+			}
 			node.IsExpanded = !node.IsExpanded;
+			args.Handled = true;
 		}
 
 		public void ChildNode_MouseDown(object sender, MouseEventArgs args)

@@ -66,4 +66,22 @@ namespace ObleTor.Clients.Windows.Ui.Converters
 			throw new NotSupportedException();
 		}
 	}
+
+	/// <summary>
+	/// The children a node shows in the left menu: those of a group (ShowsChildrenInMenu), and
+	/// none for any other node.
+	/// </summary>
+	public class MenuChildrenConverter : IValueConverter
+	{
+		public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+		{
+			var node = value as ObleTor.Clients.Windows.Util.Api.INode;
+			return node != null && node.ShowsChildrenInMenu ? node.Children : null;
+		}
+
+		public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+		{
+			throw new NotSupportedException();
+		}
+	}
 }

@@ -103,14 +103,14 @@ namespace ObleTor.Clients.Windows.Ui.ViewModels
         /// </summary>
         private void DeviceLibraries_LibrariesRefreshed()
         {
-            var onDevice = new List<IDeviceLibrary>();
-            var notOnDevice = new List<IDeviceLibrary>();
+            var readOnly = new List<IDeviceLibrary>();
+            var editable = new List<IDeviceLibrary>();
             
             foreach (var d in deviceLibraries.Libraries) {
                 if (d.IsOnDevice)
-                    onDevice.Add(d);
+                    readOnly.Add(d);
                 else
-                    notOnDevice.Add(d);
+                    editable.Add(d);
             }
 
             // Clear first because newLibraryControl is the same instance shown in the loading
@@ -119,10 +119,10 @@ namespace ObleTor.Clients.Windows.Ui.ViewModels
             AddToLibrarySubItems.Add(newLibraryControl);
             AddToLibrarySubItems.Add(new Separator());
 
-            AddLibraryMenuItems(onDevice);
+            AddLibraryMenuItems(readOnly);
             AddToLibrarySubItems.Add(new Separator());
 
-            AddLibraryMenuItems(notOnDevice);
+            AddLibraryMenuItems(editable);
         }
 
 

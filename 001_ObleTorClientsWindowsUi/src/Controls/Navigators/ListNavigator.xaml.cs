@@ -84,6 +84,17 @@ namespace ObleTor.Clients.Windows.Ui.Controls.Navigators {
                   listView.ScrollIntoView(selectedNode);
             }
 
+            /// <summary>
+            /// Only the user's own choice reaches the view model: the list clears its selection
+            /// when its items change (Back, Forward), and the model's own selection comes back
+            /// through OnSelectedNodeChanged.
+            /// </summary>
+            private void listView_SelectionChanged(object sender, SelectionChangedEventArgs e) {
+                  var selectedNode = listView.SelectedItem as INode;
+                  if (selectedNode != null && selectedNode != ViewModel.SelectedNode)
+                        ViewModel.SelectedNode = selectedNode;
+            }
+
             void ListItemView_MouseDoubleClick(object sender, MouseButtonEventArgs e) {
                   if (!EnableDoubleClick)
                         return;

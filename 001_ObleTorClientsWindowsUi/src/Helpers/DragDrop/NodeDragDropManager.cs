@@ -12,10 +12,24 @@ namespace ObleTor.Clients.Windows.Ui.Helpers.DragDrop
 	/// <summary>
 	/// Drag and drop of nodes on a control: dragging the selected nodes runs the data store's
 	/// drag action; a drop on a node (or on the control, for the folder it shows) runs its drop
-	/// action, copying with Ctrl held and moving otherwise.
+	/// action: files from other programs are copied, and nodes are copied with Ctrl held and moved
+	/// otherwise. While a drop runs, the BusyIndicator set around the control shows busy.
 	/// </summary>
 	public abstract class NodeDragDropManager
 	{
+		public static readonly DependencyProperty BusyIndicatorProperty = DependencyProperty.RegisterAttached(
+			"BusyIndicator", typeof(IBusyIndicator), typeof(NodeDragDropManager), new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.Inherits));
+
+		public static IBusyIndicator GetBusyIndicator(DependencyObject element)
+		{
+			return (IBusyIndicator)element.GetValue(BusyIndicatorProperty);
+		}
+
+		public static void SetBusyIndicator(DependencyObject element, IBusyIndicator value)
+		{
+			element.SetValue(BusyIndicatorProperty, value);
+		}
+
 		private Point? dragStart;
 
 		protected NodeDragDropManager(FrameworkElement control)
@@ -72,17 +86,25 @@ namespace ObleTor.Clients.Windows.Ui.Helpers.DragDrop
 			var target = NodeAt(e.OriginalSource as DependencyObject);
 			if (target == null || DataStore == null)
 				return null;
-			var style = (e.KeyStates & DragDropKeyStates.ControlKey) != 0 ? ClipboardActionStyle.Copy : ClipboardActionStyle.Cut;
+			var style = StyleOf(e);
 			var action = DataStore.CreateDropAction(target, e.Data, style);
 			if (action.SettableClipboardActionStyle != null)
 				action.SettableClipboardActionStyle.ClipboardActionStyle = style;
 			return action.CanExecute(null) ? action : null;
 		}
 
+		/// <summary>
+		/// Files from another program are always copied, so a drop never takes the user's originals.
+		/// </summary>
+		private static ClipboardActionStyle StyleOf(DragEventArgs e)
+		{
+			return (e.KeyStates & DragDropKeyStates.ControlKey) != 0 || e.Data.GetDataPresent(DataFormats.FileDrop) ? ClipboardActionStyle.Copy : ClipboardActionStyle.Cut;
+		}
+
 		private void OnDragOver(object sender, DragEventArgs e)
 		{
 			var action = DropAction(e);
-			e.Effects = action == null ? DragDropEffects.None : (e.KeyStates & DragDropKeyStates.ControlKey) != 0 ? DragDropEffects.Copy : DragDropEffects.Move;
+			e.Effects = action == null ? DragDropEffects.None : StyleOf(e) == ClipboardActionStyle.Copy ? DragDropEffects.Copy : DragDropEffects.Move;
 			e.Handled = true;
 		}
 
@@ -90,8 +112,29 @@ namespace ObleTor.Clients.Windows.Ui.Helpers.DragDrop
 		{
 			var action = DropAction(e);
 			if (action != null)
+			{
+				ShowBusyUntilFinished(action);
 				action.Execute(null);
+			}
 			e.Handled = true;
+		}
+
+		private void ShowBusyUntilFinished(IUserAction action)
+		{
+			var indicator = GetBusyIndicator(Control);
+			var client = ViewModel.SimpleClient;
+			if (indicator == null)
+				return;
+			UserActionDelegate finished = null;
+			finished = done =>
+			{
+				if (done != action)
+					return;
+				client.UserActionFinished -= finished;
+				indicator.Done();
+			};
+			client.UserActionFinished += finished;
+			indicator.Busy();
 		}
 	}
 
