@@ -125,6 +125,8 @@ namespace ObleTor.Tests.Core
 
             Assert.IsNull(client.DataStore.RootNode.SearchLocal("q1"), "nothing is known locally before browsing");
             Child(Child(Child(client.DataStore.RootNode, "Documents"), "Reports"), "q1.txt");
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
             var local = client.DataStore.RootNode.SearchLocal("q1");
             Assert.AreEqual(SearchType.Local, local.SearchType);
             Assert.AreSame(local, ChildrenOf(local).Single().Parent);

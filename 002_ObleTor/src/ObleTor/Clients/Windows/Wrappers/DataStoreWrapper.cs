@@ -26,6 +26,8 @@ namespace ObleTor.Clients.Windows.Wrappers
     internal partial class DataStoreWrapper
     {
         private readonly Dictionary<NodeIdentity, WeakReference<NodeWrapper>> nodes = new Dictionary<NodeIdentity, WeakReference<NodeWrapper>>();
+        // The local index: the content nodes seen in this session, the latest of each identity, kept through collections.
+        private readonly Dictionary<NodeIdentity, NodeWrapper> seen = new Dictionary<NodeIdentity, NodeWrapper>();
         private INode documentsNode;
 
         public DataStoreWrapper(ApplicationWindows application) : base(application)
@@ -64,6 +66,8 @@ namespace ObleTor.Clients.Windows.Wrappers
                 {
                     node = new NodeWrapper(this, identity, resource ?? new NodeResource(null), parent);
                     nodes[identity] = new WeakReference<NodeWrapper>(node);
+                    if (identity.Kind == NodeKind.Content)
+                        seen[identity] = node;
                     return node;
                 }
             }
@@ -142,8 +146,7 @@ namespace ObleTor.Clients.Windows.Wrappers
             List<NodeWrapper> known;
             lock (nodes)
             {
-                known = nodes.Values.Select(r => { NodeWrapper n; return r.TryGetTarget(out n) ? n : null; })
-                    .Where(n => n != null && n.Identity.Kind == NodeKind.Content && !n.IsDeleted).ToList();
+                known = seen.Values.Where(n => !n.IsDeleted).ToList();
             }
             var search = NewSearchNode(text, type);
             var hits = known
