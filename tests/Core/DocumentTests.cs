@@ -60,6 +60,25 @@ namespace ObleTor.Tests.Core
             return document;
         }
 
+        /// <summary>
+        /// Saves the copy as an editor does: a write that meets the copy busy is tried again.
+        /// </summary>
+        private static void Save(string path, string text)
+        {
+            while (true)
+            {
+                try
+                {
+                    File.WriteAllText(path, text);
+                    return;
+                }
+                catch (IOException)
+                {
+                    System.Threading.Thread.Sleep(50);
+                }
+            }
+        }
+
         [Test]
         public void DownloadADocumentWithProgressAndReadItsStreamAndHash()
         {
@@ -105,12 +124,18 @@ namespace ObleTor.Tests.Core
         public void AnEditToTheCheckedOutCopyIsCheckedIn()
         {
             LogIn();
+            IUploadFailure failure = null;
+            client.UploadFailed += f => failure = f;
             var document = CheckOut(Child(reports, "q1.txt"));
             Assert.AreEqual(1, client.DataStore.DocumentEditCount);
+            CollectionAssert.IsEmpty(client.DataStore.UnattachedDocuments);
 
-            File.WriteAllText(document.Path, "edited here");
-
+            Save(document.Path, "edited here");
             WaitFor(() => File.ReadAllText(serverFile) == "edited here");
+            Save(document.Path, "edited again");
+
+            WaitFor(() => File.ReadAllText(serverFile) == "edited again");
+            Assert.IsNull(failure);
             Assert.IsTrue(document.Cleanup());
             Assert.AreEqual(0, client.DataStore.DocumentEditCount);
         }
@@ -124,7 +149,7 @@ namespace ObleTor.Tests.Core
             client.UploadFailed += f => failure = f;
             var document = CheckOut(node);
             File.WriteAllText(serverFile, "server: " + localText);
-            File.WriteAllText(document.Path, localText);
+            Save(document.Path, localText);
             WaitFor(() => failure != null);
             Assert.IsTrue(failure.CanUseServer && failure.CanUseLocal);
             StringAssert.StartsWith("The document has been updated elsewhere", failure.Message);

@@ -85,12 +85,23 @@ namespace ObleTor.Clients.FilesOpenObservation
         }
 
         /// <summary>
-        /// Checks the copy in when it differs from the version checked out.
+        /// Checks the copy in when it differs from the version checked out. Checks of the copy run
+        /// one at a time; one that finds the copy busy is tried again shortly.
         /// </summary>
         public void CallOnlyControl()
         {
-            if (File.Exists(Path) && HashOf(Path) != BaseHash)
-                CheckIn(false, null);
+            lock (this)
+            {
+                try
+                {
+                    if (File.Exists(Path) && HashOf(Path) != BaseHash)
+                        CheckIn(false, null);
+                }
+                catch (IOException)
+                {
+                    retry = store.Application.Timers.Schedule(TimeSpan.FromSeconds(1), () => OpenToReadCallbacks.CatchIgnore(CallOnlyControl));
+                }
+            }
         }
 
         internal void CheckIn(bool force, string logMessage)
@@ -112,7 +123,7 @@ namespace ObleTor.Clients.FilesOpenObservation
                 store.Application.EventBus.Raise("uploadFailed", new UploadFailureWrapper(store, this, e.Status));
                 return;
             }
-            BaseHash = HashOf(Path);
+            BaseHash = Convert.ToHexString(System.Security.Cryptography.SHA256.HashData(content));
             new NodeDataHandle(store, identity).Write(content);
             Node.Refresh();
         }

@@ -66,17 +66,27 @@ namespace VALDENIX.filesystem
 
         void OnModificationTick(object stateInfo)
         {
-            // Edits are reported only once writing stops: a tick that saw changes, followed by a
-            // tick that saw none.
-            if (modifiedLastCheck && !modified)
+            // A tick that arrives while an earlier one is still running is skipped.
+            if (!Monitor.TryEnter(this))
+                return;
+            try
             {
-                fileUseMonitor.ResetCloseTimer();
-                OpenToReadCallbacks.CatchIgnore(() => editableDocument.CallOnlyControl());
-            }
+                // Edits are reported only once writing stops: a tick that saw changes, followed by a
+                // tick that saw none.
+                if (modifiedLastCheck && !modified)
+                {
+                    fileUseMonitor.ResetCloseTimer();
+                    OpenToReadCallbacks.CatchIgnore(() => editableDocument.CallOnlyControl());
+                }
 
-            // Shifting the flag each tick means a burst of writes produces a single report.
-            modifiedLastCheck = modified;
-            modified = false;
+                // Shifting the flag each tick means a burst of writes produces a single report.
+                modifiedLastCheck = modified;
+                modified = false;
+            }
+            finally
+            {
+                Monitor.Exit(this);
+            }
         }
 
         void DisposeTimer()

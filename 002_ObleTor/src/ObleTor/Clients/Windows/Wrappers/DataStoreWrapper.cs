@@ -348,6 +348,7 @@ namespace ObleTor.Clients.Windows.Wrappers
             var handle = new NodeDataHandle(this, node.Identity);
             if (!handle.IsPresent)
                 return null;
+            ScanDocuments();
             var folder = System.IO.Path.Combine(Application.DataFolder, "edit", Guid.NewGuid().ToString("N"));
             var path = node.GetFileName(folder, false);
             System.IO.Directory.CreateDirectory(folder);
