@@ -1,3 +1,4 @@
+extern alias WpfTypes;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -175,6 +176,20 @@ namespace ObleTor.Tests.Core
             Conflict(node, "edited once more").MoveTo(Child(Child(client.DataStore.RootNode, "Documents"), "Archive"), "mine.txt");
             Assert.AreEqual("edited once more", File.ReadAllText(Path.Combine(server.Documents, "Archive", "mine.txt")));
             Assert.AreEqual("server: edited once more", File.ReadAllText(serverFile));
+        }
+
+        [Test]
+        public void AChoiceMadeOnTheUiThreadWhileTheCopyIsWatchedEndsTheEdit()
+        {
+            LogIn();
+            client.Dispatcher = new WpfTypes::System.Windows.Threading.Dispatcher();
+            var resolved = false;
+            client.UploadFailed += f => { f.UseServer(); resolved = true; };
+            var document = CheckOut(Child(reports, "q1.txt"));
+            File.WriteAllText(serverFile, "server: edited here");
+            Save(document.Path, "edited here");
+            WaitFor(() => resolved);
+            Assert.AreEqual(0, client.DataStore.DocumentEditCount);
         }
     }
 }

@@ -120,7 +120,7 @@ namespace ObleTor.Clients.FilesOpenObservation
             }
             catch (ServerException e)
             {
-                store.Application.EventBus.Raise("uploadFailed", new UploadFailureWrapper(store, this, e.Status));
+                store.Application.Post(() => store.Application.EventBus.Raise("uploadFailed", new UploadFailureWrapper(store, this, e.Status)));
                 return;
             }
             BaseHash = Convert.ToHexString(System.Security.Cryptography.SHA256.HashData(content));
