@@ -1,4 +1,3 @@
-extern alias WpfTypes;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -182,7 +181,7 @@ namespace ObleTor.Tests.Core
         public void AChoiceMadeOnTheUiThreadWhileTheCopyIsWatchedEndsTheEdit()
         {
             LogIn();
-            client.Dispatcher = new WpfTypes::System.Windows.Threading.Dispatcher();
+            client.Dispatcher = new System.Windows.Threading.Dispatcher();
             var resolved = false;
             client.UploadFailed += f => { f.UseServer(); resolved = true; };
             var document = CheckOut(Child(reports, "q1.txt"));
