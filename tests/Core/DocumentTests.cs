@@ -190,5 +190,30 @@ namespace ObleTor.Tests.Core
             WaitFor(() => resolved);
             Assert.AreEqual(0, client.DataStore.DocumentEditCount);
         }
+
+        [Test]
+        public void SaveInfoTheServerRefusesKeepsTheCopyUntilACheckInIsTaken()
+        {
+            server.EditState(state => state["requireCheckinComment"] = true);
+            LogIn();
+            IUploadFailure failure = null;
+            client.UploadFailed += f => failure = f;
+            var document = CheckOut(Child(reports, "q1.txt"));
+            Save(document.Path, "edited here");
+            WaitFor(() => failure != null);
+            Assert.IsTrue(failure.IsInfoRequest);
+
+            var first = failure;
+            first.SaveInfo();
+            Assert.AreNotSame(first, failure);
+            Assert.IsTrue(failure.IsInfoRequest);
+            Assert.IsTrue(File.Exists(document.Path));
+            Assert.AreEqual(1, client.DataStore.DocumentEditCount);
+
+            failure.Fields.First(f => f.FieldType == UploadFailureFieldType.LogMessage).Value = "why";
+            failure.SaveInfo();
+            Assert.AreEqual("edited here", File.ReadAllText(serverFile));
+            Assert.AreEqual(0, client.DataStore.DocumentEditCount);
+        }
     }
 }

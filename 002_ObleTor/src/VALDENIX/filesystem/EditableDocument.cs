@@ -104,7 +104,7 @@ namespace ObleTor.Clients.FilesOpenObservation
             }
         }
 
-        internal void CheckIn(bool force, string logMessage)
+        internal bool CheckIn(bool force, string logMessage)
         {
             var identity = NodeWrapper.Identity;
             var content = File.ReadAllBytes(Path);
@@ -121,11 +121,12 @@ namespace ObleTor.Clients.FilesOpenObservation
             catch (ServerException e)
             {
                 store.Application.Post(() => store.Application.EventBus.Raise("uploadFailed", new UploadFailureWrapper(store, this, e.Status)));
-                return;
+                return false;
             }
             BaseHash = Convert.ToHexString(System.Security.Cryptography.SHA256.HashData(content));
             new NodeDataHandle(store, identity).Write(content);
             Node.Refresh();
+            return true;
         }
 
         /// <summary>
@@ -154,8 +155,7 @@ namespace ObleTor.Clients.FilesOpenObservation
                     Cleanup();
                     break;
                 case FailureChoice.SaveInfo:
-                    CheckIn(false, logMessage);
-                    if (!leaveAsCheckedOut)
+                    if (CheckIn(false, logMessage) && !leaveAsCheckedOut)
                         Cleanup();
                     break;
                 default:
