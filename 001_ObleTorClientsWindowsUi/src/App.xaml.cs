@@ -182,7 +182,9 @@ namespace ObleTor.Clients.Windows.Ui
 			// Only modal dialogs get the main window as owner.
 			var parent = modal ? mainWindow : null;
 
-			var result = MessageBox.Show(parent, text, caption, buttons, image);
+			var result = parent != null
+				? MessageBox.Show(parent, text, caption, buttons, image)
+				: MessageBox.Show(text, caption, buttons, image);
 			resultCallback.Invoke(result);
 		}
 	}

@@ -82,6 +82,10 @@ namespace ObleTor.Clients.Windows.Ui.Controls
                 navigationControl.DataContext = ViewModel;
             }
 
+            // A DataContext that is no model, as at teardown, leaves nothing to subscribe to.
+            if (ViewModel == null)
+                return;
+
             ViewModel.SimpleClient.UploadFailed += OnUploadFailed;
             ViewModel.SimpleClient.LoggedOut += OnLoggedOut;
             ViewModel.SimpleClient.DataStoreAvailable += OnDataStoreAvailable;
@@ -443,6 +447,8 @@ namespace ObleTor.Clients.Windows.Ui.Controls
             // triggers.
             foreach (MenuItem item in NavigatorContainer.ContextMenu.Items.OfType<MenuItem>())
             {
+                // Removed first, as the container is loaded again on each return to the tree.
+                visibilityDescriptor.RemoveValueChanged(item, OnContextMenuItemVisiblityChanged);
                 visibilityDescriptor.AddValueChanged(item, OnContextMenuItemVisiblityChanged);
             }
         }

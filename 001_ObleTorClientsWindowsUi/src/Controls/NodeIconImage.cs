@@ -42,7 +42,9 @@ namespace ObleTor.Clients.Windows.Ui.Controls
             // Stretch if width or height are involved.
             UpdateStretchBinding();
             // The static descriptors keep a reference to this image until OnUnloaded removes the
-            // handlers.
+            // handlers. Those of an earlier DataContext are removed first.
+            widthDescriptor.RemoveValueChanged(this, OnSizeChanged);
+            heightDescriptor.RemoveValueChanged(this, OnSizeChanged);
             widthDescriptor.AddValueChanged(this, OnSizeChanged);
             heightDescriptor.AddValueChanged(this, OnSizeChanged);
         }

@@ -92,6 +92,8 @@ namespace ObleTor.Clients.Windows.Ui.Services
                     if (launchType == LaunchType.Open)
                     {
                         logger.Debug("Checking out for {0} now as it is loaded", node);
+                        // A retry after a failed checkout subscribes again, so the first is removed.
+                        node.Checkedout -= LaunchCheckedoutDocument;
                         node.Checkedout += LaunchCheckedoutDocument;
                         node.CheckoutDocument();
                     }

@@ -72,6 +72,9 @@ namespace ObleTor.Clients.Windows.Ui.ViewModels
                 return;
 
             SubscribeToDeviceLibraries();
+            // Before login there is no data store and so no libraries to show.
+            if (deviceLibraries == null)
+                return;
 
             SetLoadingState();
             newLibraryControl.Command = new AddToLibraryCommand(model, null);

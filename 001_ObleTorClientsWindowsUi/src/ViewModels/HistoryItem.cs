@@ -26,6 +26,14 @@ namespace ObleTor.Clients.Windows.Ui.ViewModels {
 			set;
 		}
 
+		/// <summary>
+		/// The root of the node search whose results the path shows.
+		/// </summary>
+		public INode SearchRoot {
+			get;
+			set;
+		}
+
 		public HistoryItem(NodePath nodePath, INode selectedNode) {
 			// create a copy of the given node path, so that the creator is able to use the node path
 			// without any restrictions
@@ -41,6 +49,7 @@ namespace ObleTor.Clients.Windows.Ui.ViewModels {
 			// The copy refers to the same node but gets its own observer, so each item drops it
 			// independently.
 			SelectedNode = item.SelectedNode;
+			SearchRoot = item.SearchRoot;
 			UpdateSelectedItemObserver();
 		}
 

@@ -148,7 +148,7 @@ namespace ObleTor.Clients.Windows.Ui.ViewModels
 			PropertyChanged.Raise(this, x => x.HasForwardPaths);
 		}
 
-		private void UpdateCurrent(NodePath newPath, INode newSelectedNode)
+		private void UpdateCurrent(NodePath newPath, INode newSelectedNode, INode searchRoot = null)
 		{
 			current.NodePath.Update(newPath);
 			// Moves the PropertyChanged subscription with the selection so only the selected node
@@ -173,13 +173,17 @@ namespace ObleTor.Clients.Windows.Ui.ViewModels
 				PropertyChanged.Raise(this, x => x.PreviewButtonEnabled);
 			}
 
-			// A search-result path restores its text and type into the search box; any other path
+			// A search-result path restores its text, type and root into the search box; any other path
 			// resets it to an empty Local search with no root.
 			var searchNode = current.NodePath.Top;
 			if (searchNode != null && searchNode.IsSearchNode)
 			{
 				SearchContext.SearchText = searchNode.Title;
 				SearchContext.SearchType = searchNode.SearchType;
+				// A results page shown again from history brings back the root it was searched in.
+				if (searchRoot != null)
+					SearchContext.NodeSearchRoot = searchRoot;
+				current.SearchRoot = SearchContext.NodeSearchRoot;
 			}
 			else
 			{
@@ -191,11 +195,11 @@ namespace ObleTor.Clients.Windows.Ui.ViewModels
 
 		}
 
-		private void NavigateTo(NodePath newPath, INode newSelectedNode, bool clearForwards = true)
+		private void NavigateTo(NodePath newPath, INode newSelectedNode, bool clearForwards = true, INode searchRoot = null)
 		{
 			// Push first so the stored entry is the old location, then snapshot the new one.
 			PushCurrent(clearForwards);
-			UpdateCurrent(newPath, newSelectedNode);
+			UpdateCurrent(newPath, newSelectedNode, searchRoot);
 			mostRecentlySelectedItem = new HistoryItem(current);
 		}
 
@@ -223,7 +227,7 @@ namespace ObleTor.Clients.Windows.Ui.ViewModels
 			forwardPaths.Push(new HistoryItem(current));
 			var next = backPaths.Pop();
 
-			UpdateCurrent(next.NodePath, next.SelectedNode);
+			UpdateCurrent(next.NodePath, next.SelectedNode, next.SearchRoot);
 			// The page shown now is what the next Push records.
 			mostRecentlySelectedItem = new HistoryItem(current);
 
@@ -244,7 +248,7 @@ namespace ObleTor.Clients.Windows.Ui.ViewModels
 
 			// NavigateTo pushes the present location onto the back stack and keeps the other
 			// forward entries.
-			NavigateTo(next.NodePath, next.SelectedNode, false);
+			NavigateTo(next.NodePath, next.SelectedNode, false, next.SearchRoot);
 
 			logger.Debug("Forwards {0}", this);
 		}

@@ -382,6 +382,36 @@ namespace ObleTor.Clients.Windows.Ui.ViewModels {
 			AssertShowingSearch(first, firstMock, SearchType.Local, "after second back");
 		}
 
+		[Test]
+		public void BackToNodeSearchKeepsItsRoot()
+		{
+			var folder = Substitute.For<INode>();
+			folder.IsFolder.Returns(true);
+			var path = new NodePath(true);
+			path.Push(folder);
+			subject.Push(path);
+
+			// A search from the folder makes it the root; a node search from the results goes below it.
+			subject.SearchContext.SearchText = "first";
+			ExpectSearchLocal("first");
+			subject.Search();
+			var second = "Search term 2";
+			var secondMock = Substitute.For<INode>();
+			secondMock.Title.Returns(second);
+			secondMock.IsSearchNode.Returns(true);
+			secondMock.SearchType.Returns(SearchType.Node);
+			folder.Search(second).Returns(secondMock);
+			subject.SearchContext.SearchText = second;
+			subject.SearchContext.IsNodeContext = true;
+			subject.Search();
+
+			subject.Push(path);
+			subject.Back();
+
+			AssertShowingSearch(second, secondMock, SearchType.Node, "after back");
+			Assert.AreSame(folder, subject.SearchContext.NodeSearchRoot);
+		}
+
 		/// <summary>
 		/// A depth below 1 gives an empty logical-root path. Otherwise each node is the child of
 		/// the one before. nextNodeId is never reset in SetUp, so titles keep counting across

@@ -164,7 +164,8 @@ namespace ObleTor.Clients.Windows.Ui.Controls.Navigators {
                   double verticalScrollThumbWidth = SystemParameters.VerticalScrollBarWidth + 10;
                   // For example, with ActualWidth 800 and a 17 px scroll bar, 800 - 27 - 50 leaves
                   // 723. Title gets 289.2, size 86.76, and date and description 173.52 each.
-                  double availableWidth = listView.ActualWidth - verticalScrollThumbWidth - iconColumnWidth;
+                  // A list narrower than those two leaves no width, as a column takes none below zero.
+                  double availableWidth = Math.Max(0, listView.ActualWidth - verticalScrollThumbWidth - iconColumnWidth);
 
                   // The four fractions add up to 1.0, so together the columns fill the available
                   // width. Change them together.

@@ -95,9 +95,9 @@ namespace ObleTor.Clients.Windows.Ui.Controls.Navigators {
                         while (ViewModel.NodePath.Count > nodePath.Count)
                               ViewModel.NodePath.Pop();
 
-                        // Matching leading entries are kept and missing ones are appended. On the
-                        // first entry that differs, the bottom entry is replaced with this node
-                        // and the walk stops.
+                        // Matching leading entries are kept and missing ones are appended. From the
+                        // first entry that differs, the rest of the path is replaced with the new
+                        // entries.
                         for (int i = 0; i < nodePath.Count; i++) {
                               var node = nodePath[i];
 
@@ -105,10 +105,9 @@ namespace ObleTor.Clients.Windows.Ui.Controls.Navigators {
                                     ViewModel.NodePath.Push(node);
                               } else {
                                     if (!ViewModel.NodePath[i].Equals(node)) {
-                                          ViewModel.NodePath.Pop();
+                                          while (ViewModel.NodePath.Count > i)
+                                                ViewModel.NodePath.Pop();
                                           ViewModel.NodePath.Push(node);
-
-                                          break;
                                     }
                               }
                         }

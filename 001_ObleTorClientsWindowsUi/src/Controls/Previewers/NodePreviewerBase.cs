@@ -141,10 +141,10 @@ namespace ObleTor.Clients.Windows.Ui.Controls.Previewers
 
         private void Load()
         {
-            // An equal DataHash means the same content, so nothing is reloaded. Two nulls also
-            // match, so a node with no data leaves a cleared previewer untouched.
+            // An equal DataHash means the same content, so nothing is reloaded. A node with no
+            // hash yet goes on, so that it is watched for its data.
             string newHash = HashOfCurrentStream();
-            if (Equals(newHash, hashOfLastPreview))
+            if (newHash != null && Equals(newHash, hashOfLastPreview))
             {
                 logger.Trace("No change in stream, not changing previewer");
                 return;

@@ -30,6 +30,15 @@ namespace ObleTor.Clients.Windows.Ui.Windows.UserActions
             canClose = true;
         }
 
+        /// <summary>
+        /// A window closed by other means, such as its close button, stops the timer here.
+        /// </summary>
+        protected override void OnClosed(System.EventArgs e)
+        {
+            timer.Stop();
+            base.OnClosed(e);
+        }
+
         public void TimerElapsed(object sender, System.EventArgs e)
         {
             if (canClose)
