@@ -100,6 +100,7 @@ namespace VALDENIX.filesystem
             // Waiting ensures no tick callback runs once resources are released.
             if (disposed)
                 mutex.WaitOne();
+            mutex.Dispose();
 
             modificationTimer = null;
         }

@@ -10,10 +10,11 @@ namespace ObleTor.Clients.Windows.Cli
         public static SecurityIdentifier GetComputerSid()
         {
             // The WinNT provider binds to the local machine by name.
-            DirectoryEntry localMachine = new DirectoryEntry("WinNT://" + Environment.MachineName + ",Computer");
-            // Takes the SID of the first child account and uses it as the computer's; First throws
-            // when there are no children.
-            return new SecurityIdentifier((byte[])localMachine.Children.Cast<DirectoryEntry>().First().InvokeGet("objectSID"), 0);
+            using (DirectoryEntry localMachine = new DirectoryEntry("WinNT://" + Environment.MachineName + ",Computer"))
+            // Takes the SID of the first child account, less its relative identifier, as the
+            // computer's; First throws when there are no children.
+            using (DirectoryEntry account = localMachine.Children.Cast<DirectoryEntry>().First())
+                return new SecurityIdentifier((byte[])account.InvokeGet("objectSID"), 0).AccountDomainSid;
         }
     }
 }

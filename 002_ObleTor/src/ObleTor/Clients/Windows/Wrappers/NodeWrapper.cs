@@ -78,6 +78,8 @@ namespace ObleTor.Clients.Windows.Wrappers
         {
             if (disposing)
             {
+                // The finalizer is suppressed after an explicit call, so the subscriptions go here too.
+                ReleaseUnmanagedResources();
                 try
                 {
                     // The cast reaches Dispose through the interface, which also covers an
