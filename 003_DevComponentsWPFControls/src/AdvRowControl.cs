@@ -845,9 +845,7 @@ namespace DevComponents.WPF.Controls
                 else
                 {
                     Item = itemWrapper.Item;
-                    // This sets the DataContext of the item that has already loaded. The check
-                    // further down still compares against the wrapper argument, so DataContext is
-                    // then set again to the wrapper.
+                    // This sets the DataContext of the item that has already loaded.
                     SetValue(DataContextProperty, Item);
                 }
             }
@@ -861,10 +859,10 @@ namespace DevComponents.WPF.Controls
                 DataContext = null;
                 VisualStateManager.GoToState(this, "DataLoading", true);
             }
-            else if (item != this)
+            else if (Item != this)
             {
-                SetValue(DataContextProperty, item);
-                ResolveIsSelectedOnConnection(item);
+                SetValue(DataContextProperty, Item);
+                ResolveIsSelectedOnConnection(Item);
             }
 
             GoToSelectionState();
@@ -933,6 +931,7 @@ namespace DevComponents.WPF.Controls
             }
 
             IsDataLoading = false;
+            _CellEditHasBeenCommitted = false;
 
             ClearValue(IsSelectedProperty);
             ClearValue(IsCellSelectedWithinPropertyKey);
@@ -1083,8 +1082,8 @@ namespace DevComponents.WPF.Controls
         }
 
         /// <summary>
-        /// This enters the row from outside. For Right and Down the table's focused column is kept,
-        /// Left picks the last column, and Up picks column 0. If Focus fails right away, for
+        /// This enters the row from outside. For Up and Down the table's focused column is kept,
+        /// Left picks the last column, and Right picks column 0. If Focus fails right away, for
         /// example because the container is not ready, it is retried on the dispatcher.
         /// </summary>
         protected internal virtual void NavigateTo(NavigationDirection navigationDirection, bool updateSelection, bool shouldDoExtendedSelection)
@@ -1123,7 +1122,7 @@ namespace DevComponents.WPF.Controls
             {
                 ColumnDefinition[] columns = CellDefinitions.PinOrderedVisibleColumns.ToArray();
                 int columnIndex = 0;
-                if (navigationDirection == NavigationDirection.Right ||
+                if (navigationDirection == NavigationDirection.Up ||
                     navigationDirection == NavigationDirection.Down)
                 {
                     if (CellDefinitions.FocusedColumn != null)
@@ -1344,8 +1343,8 @@ namespace DevComponents.WPF.Controls
             else
             {
                 // Once any cell commit has happened, a cell going back to clean no longer cancels
-                // the row edit in HandleCellIsDirtyChanged. Note that this flag is never reset
-                // anywhere in this class.
+                // the row edit in HandleCellIsDirtyChanged. The flag is reset when the row goes
+                // clean or is disconnected.
                 _CellEditHasBeenCommitted = true;
 
                 if (IsDirty == false)
@@ -1578,6 +1577,8 @@ namespace DevComponents.WPF.Controls
 
         private void HandleIsDirtyChanged()
         {
+            if (!IsDirty)
+                _CellEditHasBeenCommitted = false;
             OnIsDirtyChanged();
         }
 
@@ -1658,9 +1659,9 @@ namespace DevComponents.WPF.Controls
                     newItem = ItemOwner.Items.CreateNewItemWithoutAdding(out cancel);
                     if (newItem != null && cancel == false)
                     {
-                        // window.Content is still the placeholder at this point, not newItem, so
-                        // BeginEdit is applied to the placeholder.
-                        IEditableObject editableItem = window.Content as IEditableObject;
+                        // window.Content is still the placeholder at this point, so BeginEdit is
+                        // applied to newItem directly.
+                        IEditableObject editableItem = newItem as IEditableObject;
                         if (editableItem != null)
                             editableItem.BeginEdit();
 

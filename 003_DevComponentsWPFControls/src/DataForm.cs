@@ -1205,6 +1205,6 @@ namespace DevComponents.WPF.Controls
         /// <summary>
         /// Represents the method that handles the <see cref="AutoGeneratingField"/> event.
         /// </summary>
-        public delegate void AutoGeneratingFieldEventHandler(object sender, AutoGeneratingColumnEventArgs e);
+        public delegate void AutoGeneratingFieldEventHandler(object sender, AutoGeneratingFieldEventArgs e);
     }
 }

@@ -167,7 +167,7 @@ namespace DevComponents.WPF.Controls
             get
             {
                 // Recursive up the parent chain; a root field is 0, its children 1 and so on.
-                // Values above 1 mean the field edits part of a nested value.
+                // Values above 0 mean the field edits part of its parent field's value.
                 if (ParentField != null)
                     return ParentField.HierarchyLevel + 1;
                 return 0; // root
@@ -665,9 +665,9 @@ namespace DevComponents.WPF.Controls
             else
                 IsDirty = true;
 
-            // A field two or more levels deep changes part of its parent's value, so the parent's
-            // displayed text is refreshed after the change has settled.
-            if (HierarchyLevel > 1 && ParentField._Editor != null)
+            // A sub-field changes part of its parent's value, so the parent's displayed text is
+            // refreshed after the change has settled.
+            if (HierarchyLevel > 0 && ParentField._Editor != null)
                 Dispatcher.BeginInvoke((Action)ParentField._Editor.InvalidateContentString, DispatcherPriority.ContextIdle);
 
             Type type = ParentField != null ? ParentField.PropertyType : ParentForm.DataType;

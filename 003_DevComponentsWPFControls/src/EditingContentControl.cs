@@ -777,14 +777,12 @@ namespace DevComponents.WPF.Controls
                     this.IsDirty = this.DetermineIsDirty(false, null, contentString);
                     // The text is pushed at once when auto-commit is on, or when there is an
                     // error, so a corrected entry clears that error without waiting for commit.
+                    // The user's change is reported either way.
                     if (this.CommitOnContentChanged || Validation.GetHasError(this))
                     {
                         this.UpdateContentStringSource(true);
                     }
-                    else
-                    {
-                        base.Dispatcher.ScheduleInvoke(new Action(this.OnUserChangedValue), new object[0]);
-                    }
+                    base.Dispatcher.ScheduleInvoke(new Action(this.OnUserChangedValue), new object[0]);
                 }
             }
         }
@@ -1230,7 +1228,8 @@ namespace DevComponents.WPF.Controls
             {
                 object convertedValue;
                 EditorSettings editorSettings = this._Editor.EditorSettings;
-                if (editorSettings.PropertyType == null)
+                // Without a converter the binding converts the text itself.
+                if (editorSettings.PropertyType == null || editorSettings.ToStringValueConverter == null)
                 {
                     return ValidationResult.ValidResult;
                 }

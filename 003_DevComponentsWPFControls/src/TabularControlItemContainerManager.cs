@@ -19,7 +19,12 @@ namespace DevComponents.WPF.Controls
             if (table.ItemsHost == null)
             {
                 if (!table.IsLoaded)
-                    table.Loaded += (a, b) => Initialize();
+                {
+                    // Only the first load initializes; a later one would subscribe again.
+                    RoutedEventHandler onLoaded = null;
+                    onLoaded = (a, b) => { table.Loaded -= onLoaded; Initialize(); };
+                    table.Loaded += onLoaded;
+                }
                 else
                     table.Dispatcher.BeginInvoke(new Action(Initialize), DispatcherPriority.Loaded);
             }
@@ -113,9 +118,9 @@ namespace DevComponents.WPF.Controls
                         panel.Children.Add(BottomPinnedRowsSeparator);
                     }
 
-                    // BottomPinnedContainers is reversed, so FirstOrDefault gives the last
+                    // BottomPinnedContainers is reversed, so LastOrDefault gives the first
                     // realized bottom-pinned row.
-                    BottomPinnedRowsSeparator.AdjacentPinnedRow = BottomPinnedContainers.FirstOrDefault();
+                    BottomPinnedRowsSeparator.AdjacentPinnedRow = BottomPinnedContainers.LastOrDefault();
                 }
                 else if (BottomPinnedRowsSeparator != null)
                 {
@@ -370,10 +375,11 @@ namespace DevComponents.WPF.Controls
         }
         protected override void OnContainerVirtualizing(ItemContainerEventArgs e)
         {
-            var container = (AdvRowControl)e.Container;
+            // Group items are no rows and are virtualized as usual.
+            var container = e.Container as AdvRowControl;
             // Pinned rows are kept too, because the pinned-row and separator logic reads them from
             // RealizedContainers.
-            if (container.IsSelected || container.IsCellSelectedWithin || container.Pin != RowPin.NotPinned || container.IsKeyboardFocusWithin)
+            if (container != null && (container.IsSelected || container.IsCellSelectedWithin || container.Pin != RowPin.NotPinned || container.IsKeyboardFocusWithin))
                 // if container is selected or has keyboard focus keep it in visual tree
                 e.Handled = true;
 

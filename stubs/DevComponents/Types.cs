@@ -421,8 +421,6 @@ namespace DevComponents.WPF.Controls
         public ValidationRule RuleInError { get; private set; }
     }
 
-    public class AutoGeneratingColumnEventArgs : RoutedEventArgs { }
-
     public class VirtualizingItemWrapper : INotifyPropertyChanged
     {
         public event PropertyChangedEventHandler PropertyChanged;
