@@ -256,6 +256,7 @@ namespace ObleTor.Clients.Windows.Util.Api {
 			}
 
 			if (changed) {
+				PropertyChanged.Raise(this, x => x.Count);
 				PropertyChanged.Raise(this, x => x.Top);
 				PropertyChanged.Raise(this, x => x.Bottom);
 				PropertyChanged.Raise(this, x => x.IsEmpty);

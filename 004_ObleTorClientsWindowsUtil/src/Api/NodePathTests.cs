@@ -105,10 +105,13 @@ namespace ObleTor.Clients.Windows.Util.Api
 
             // act
             var updateTarget = new NodePath(true);
+            var changed = new System.Collections.Generic.List<string>();
+            updateTarget.PropertyChanged += (sender, e) => changed.Add(e.PropertyName);
             updateTarget.Update(updateSource);
 
             // assert
             CollectionAssert.AreEqual(updateSource, updateTarget, "Subject should be same as path after update");
+            CollectionAssert.Contains(changed, "Count");
 
             // act
             updateSource.Clear();

@@ -33,8 +33,10 @@ namespace ObleTor.Clients.Windows.Util.CollectionChangedEvents
                 logger.Debug("Correct to {0} considering {1} and {2} at {3} in {4} and {5}", correctToIndex, ci, ni, i, new LazyEnumerableToString<T>(current), new LazyEnumerableToString<T>(new_));
                 if (!ci.Equals(ni))
                 {
-                    int index_of_ci_in_new = new_.IndexOf(ci);
-                    int index_of_ni_in_current = current.IndexOf(ni);
+                    // Only the unmatched parts are searched, so an equal item in the matched prefix
+                    // is not taken for one still to place.
+                    int index_of_ci_in_new = IndexOf(new_, ci, i);
+                    int index_of_ni_in_current = IndexOf(current, ni, i);
                     logger.Debug("Indexes {0} {1}", index_of_ci_in_new, index_of_ni_in_current);
                     if (index_of_ci_in_new == -1)
                     {
@@ -71,7 +73,13 @@ namespace ObleTor.Clients.Windows.Util.CollectionChangedEvents
                         // next pass.
                         if (index_of_ci_in_new != i)
                         {
-                            Move<T> move = new Move<T>(new List<T> {ci}, i, index_of_ci_in_new);
+                            // The target stays inside current, which may be shorter than new_. Where
+                            // an equal item stands there the move would change nothing, so ni is
+                            // moved to i instead.
+                            int to = System.Math.Min(index_of_ci_in_new, current.Count - 1);
+                            Move<T> move = current[to].Equals(ci)
+                                ? new Move<T>(new List<T> {ni}, index_of_ni_in_current, i)
+                                : new Move<T>(new List<T> {ci}, i, to);
                             move.Apply(old);
                             logger.Debug("Yielding operation {0}", move);
                             yield return move;
@@ -111,6 +119,14 @@ namespace ObleTor.Clients.Windows.Util.CollectionChangedEvents
                     yield return item;
                 }
             }
+        }
+
+        private static int IndexOf(IList<T> list, T item, int start)
+        {
+            for (int k = start; k < list.Count; k++)
+                if (list[k].Equals(item))
+                    return k;
+            return -1;
         }
 
         private static readonly Logger logger = LogManager.GetCurrentClassLogger();

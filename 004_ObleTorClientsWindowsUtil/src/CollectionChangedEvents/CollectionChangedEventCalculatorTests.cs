@@ -80,6 +80,15 @@ namespace ObleTor.Clients.Windows.Util.CollectionChangedEvents
         }
 
         [Test]
+        public void MoveBeyondTheOldListAndDuplicates()
+        {
+            // "a" belongs at 2, past the end of the old list, so it goes to its last place.
+            Test(new[] { "a", "b" }, new[] { "b", "c", "a" }, new Move<string>(new[] { "a" }, 0, 1), new Add<string>(new[] { "c" }, 1));
+            // The first "a" already matches, so the second one is not kept for it.
+            Test(new[] { "a", "a" }, new[] { "a", "b", "b" }, new Replace<string>(new[] { "a" }, 1, new[] { "b" }), new Add<string>(new[] { "b" }, 2));
+        }
+
+        [Test]
         public void AddHead()
         {
             Test(new[] { "b", "c" }, new[] { "a", "b", "c" }, new Add<string>(new[] { "a" }, 0));

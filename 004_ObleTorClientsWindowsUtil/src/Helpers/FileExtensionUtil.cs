@@ -41,6 +41,8 @@ namespace ObleTor.Clients.Windows.Util.Helpers
 			// registry changes are not seen.
 			key = Registry.ClassesRoot.OpenSubKey(@"MIME\Database\Content Type\" + mimeType, false);
 			object value = key != null ? key.GetValue("Extension", null) : null;
+			if (key != null)
+				key.Close();
 			result = value != null ? value.ToString() : string.Empty;
 
 			// The leading dot is stripped, so ".pdf" becomes "pdf".

@@ -38,6 +38,8 @@ namespace ObleTor.Clients.Windows.Util.Services
             if (pollingTimer == null)
             {
                 logger.Debug("Creating new timer for {0}", this);
+                // A new timer waits the full time for the file to be opened again.
+                openChecks = 0;
                 // A due time of zero polls at once.
                 pollingTimer = new Timer(OnTimer, null, new TimeSpan(0), pollingInterval);
             }
@@ -72,14 +74,17 @@ namespace ObleTor.Clients.Windows.Util.Services
 
         private void DisposeTimer()
         {
-            if (pollingTimer != null)
+            // Read once, as the callback may clear the field when it stops waiting.
+            var timer = pollingTimer;
+            if (timer != null)
             {
                 var e = new ManualResetEvent(false);
                 // Waiting on the handle ensures no callback is still running when this returns.
-                if (pollingTimer.Dispose(e))
+                if (timer.Dispose(e))
                 {
                     e.WaitOne();
                 }
+                e.Dispose();
                 pollingTimer = null;
             }
         }
