@@ -90,7 +90,6 @@ namespace ObleTor.Clients.Windows.Ui.Converters
 
         private BitmapImage GetBitmapFromResource(string iconResourceName)
         {
-            var resourceNames = String.Join("\n", this.GetType().Assembly.GetManifestResourceNames());
             // Suffix is appended directly to the name, e.g. "DefaultFile" with Suffix "_16" gives
             // "...NodeIcons.DefaultFile_16.png". A null Suffix adds nothing.
             var resourcePath = String.Format("ObleTor.Clients.Windows.Ui.Images.NodeIcons.{0}{1}.png", iconResourceName, Suffix);

@@ -11,7 +11,7 @@ namespace TokenBoxPrototype
 	{
 		public object TokenObject
 		{
-			get { return (object)GetValue(TokenObjectProperty); }
+			get { return GetValue(TokenObjectProperty); }
 			set	{ SetValue(TokenObjectProperty, value);	}
 		}
 

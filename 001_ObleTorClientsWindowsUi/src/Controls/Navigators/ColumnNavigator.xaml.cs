@@ -133,7 +133,7 @@ namespace ObleTor.Clients.Windows.Ui.Controls.Navigators {
                         nodeList.CollectionChanged -= OnCollectionChanged;
                     }
                     if (newNodeList != null) {
-                        ((INotifyCollectionChanged)newNodeList).CollectionChanged += OnCollectionChanged;
+                        newNodeList.CollectionChanged += OnCollectionChanged;
                     }
                     nodeList = newNodeList;
                     updateSelection(listBox);
