@@ -20,8 +20,7 @@ return (boost._bi.aiq *)((byte *)a + 8);
 
 internal static boost._bi.aiq *GetBoostSlotAlt(std.ajp *a)
 {
-boost._bi.aiq *target = GetBoostSlot(a);
-return target;
+return GetBoostSlot(a);
 }
 
 internal static AjmNode *GetStdSlot(std.ajp *a)
@@ -51,8 +50,7 @@ return (boost._bi.aiu *)a;
 
 internal static boost._bi.aiu *CastToBoostAiuAlt(std.ajt *a)
 {
-boost._bi.aiu *target = CastToBoostAiu(a);
-return target;
+return CastToBoostAiu(a);
 }
 
 internal static AjmNode *CastToStdFromT(std.ajt *a)
@@ -62,7 +60,7 @@ return (AjmNode *)a;
 
 internal static void DeallocateUBuffer(std.aju *a, std.ajo *_Ptr, uint _Count)
 {
-fiu((void *)_Ptr, _Count, 24u);
+DeallocateElements(_Ptr, _Count, 24u);
 }
 
 internal static boost._bi.aiq *CastToBoostAiqFromV(std.ajv *a)
@@ -72,8 +70,7 @@ return (boost._bi.aiq *)a;
 
 internal static boost._bi.aiq *CastToBoostAiqFromVAlt(std.ajv *a)
 {
-boost._bi.aiq *target = CastToBoostAiqFromV(a);
-return target;
+return CastToBoostAiqFromV(a);
 }
 
 internal static AjmNode *CastToStdFromV(std.ajv *a)
@@ -83,7 +80,7 @@ return (AjmNode *)a;
 
 internal static void DeallocateWBuffer(std.ajw *a, std.ajp *_Ptr, uint _Count)
 {
-fiu((void *)_Ptr, _Count, 24u);
+DeallocateElements(_Ptr, _Count, 24u);
 }
 
 /// <summary>
@@ -93,7 +90,7 @@ fiu((void *)_Ptr, _Count, 24u);
 internal static boost.ajk *CopyWeakCount(boost.ajk *a, AioNativeStruct *r)
 {
 *(int *)a = *(int *)r;
-ivo((boost.detail.weak_count *)((byte *)a + 4), (boost.detail.shared_count *)((byte *)r + 4));
+ConstructWeakCount((boost.detail.weak_count *)((byte *)a + 4), (boost.detail.shared_count *)((byte *)r + 4));
 return a;
 }
 
@@ -141,7 +138,7 @@ return a;
 
 internal static void DestroyRNode(std.ajr *a, std.ajo *_Ptr)
 {
-jil(_Ptr, 0u);
+DestroyElement(_Ptr, 0u);
 }
 
 internal static boost._bi.aiu *IdentityAiuArg(boost._bi.aiu *_Val)
@@ -161,7 +158,7 @@ return a;
 
 internal static void DestroySNode(std.ajs *a, std.ajp *_Ptr)
 {
-jim(_Ptr, 0u);
+DestroyElement(_Ptr, 0u);
 }
 
 internal static boost._bi.aiq *IdentityAiqArg(boost._bi.aiq *_Val)
@@ -181,7 +178,7 @@ return (AjmNode *)((byte *)a + 8);
 
 internal static void *AsVoidPointer(std.ajh *a)
 {
-return (void *)a;
+return a;
 }
 
 internal static AjmNode *CastToStdFromTAlt(std.ajt *a)
@@ -239,7 +236,7 @@ return a;
 
 internal static void ConstructPairAt(std.hr *a, std.hi *_Ptr, std.piecewise_construct_t *b, std.ajn *c, NoArgs *d)
 {
-jiw((std.hv *)a, _Ptr, b, c, d);
+AllocatorConstruct((std.hv *)a, _Ptr, b, c, d);
 }
 
 internal static AjmNode *IdentityStdPassAlt(AjmNode *_Arg)
@@ -249,7 +246,7 @@ return _Arg;
 
 internal static void DestroyUNode(std.aju *_Al, std.ajo *_Ptr)
 {
-jil(_Ptr, 0u);
+DestroyElement(_Ptr, 0u);
 }
 
 internal static AjmNode *IdentityStdPassB(AjmNode *_Arg)
@@ -259,17 +256,17 @@ return _Arg;
 
 internal static void DestroyWNode(std.ajw *_Al, std.ajp *_Ptr)
 {
-jim(_Ptr, 0u);
+DestroyElement(_Ptr, 0u);
 }
 
 internal static void ConstructPairInPlace(std.hv *_Al, std.hi *_Ptr, std.piecewise_construct_t *a, std.ajn *b, NoArgs *c)
 {
-jiw(_Al, _Ptr, a, b, c);
+AllocatorConstruct(_Al, _Ptr, a, b, c);
 }
 
 internal static void DestroyUNodeAlt(std.aju *a, std.ajo *_Ptr)
 {
-jil(_Ptr, 0u);
+DestroyElement(_Ptr, 0u);
 }
 
 internal static boost._bi.aiu *IdentityAiuPassAlt(boost._bi.aiu *_Arg)
@@ -279,7 +276,7 @@ return _Arg;
 
 internal static void DestroyWNodeAlt(std.ajw *a, std.ajp *_Ptr)
 {
-jim(_Ptr, 0u);
+DestroyElement(_Ptr, 0u);
 }
 
 internal static boost._bi.aiq *IdentityAiqPassAlt(boost._bi.aiq *_Arg)
@@ -289,25 +286,25 @@ return _Arg;
 
 /// <summary>
 /// The word at offset 4 of the inner part is a count block address. Zero means there is no block,
-/// and fue is not called.
+/// and ReleaseSharedCount is not called.
 /// </summary>
 internal static void FreeIfAllocated(std.ajt *a)
 {
 boost._bi.aiv *t = (boost._bi.aiv *)((byte *)a + 8);
-uint _Blksize = (uint)(*(int *)((byte *)t + 4));
-if (_Blksize != 0)
+uint countBlock = (uint)(*(int *)((byte *)t + 4));
+if (countBlock != 0)
 {
-fue(_Blksize);
+ReleaseSharedCount(countBlock);
 }
 }
 
 internal static void FreeIfAllocatedV(std.ajv *a)
 {
 boost._bi.air *t = (boost._bi.air *)((byte *)a + 8);
-uint _Blksize = (uint)(*(int *)((byte *)t + 4));
-if (_Blksize != 0)
+uint countBlock = (uint)(*(int *)((byte *)t + 4));
+if (countBlock != 0)
 {
-fue(_Blksize);
+ReleaseSharedCount(countBlock);
 }
 }
 
@@ -325,7 +322,7 @@ internal static std.hi *ConstructPairValue(std.hi *a, std.piecewise_construct_t 
 {
 std.bt sequenceTag = default(std.bt);
 std.bu indexTag = default(std.bu);
-jjw(a, _Val1, _Val2, indexTag, sequenceTag);
+ConstructPairFromTuples(a, _Val1, _Val2, indexTag, sequenceTag);
 return a;
 }
 
@@ -421,7 +418,7 @@ internal static void NoOpException(std.exception *ignored)
 
 internal static boost.exception_detail.mm *CopyExceptionDetail(boost.exception_detail.mm *a, boost.exception_detail.mm *x)
 {
-fpq(a, *(int *)x);
+AdoptPointer(a, *(int *)x);
 return a;
 }
 
@@ -431,11 +428,11 @@ return a;
 /// </summary>
 internal static boost.detail.weak_count *CopyWeakFromShared(boost.detail.weak_count *a, boost.detail.shared_count *r)
 {
-int tmp = *(int *)r;
-*(int *)a = tmp;
-if (tmp != 0)
+int countBlock = *(int *)r;
+*(int *)a = countBlock;
+if (countBlock != 0)
 {
-fqb(tmp + 8, 1, std.memory_order.memory_order_relaxed);
+AtomicFetchAdd(countBlock + 8, 1, std.memory_order.memory_order_relaxed);
 }
 return a;
 }
@@ -465,7 +462,7 @@ else
 {
 _Count = 0;
 }
-return fhs(a, _Ptr, _Count);
+return StringAssign(a, _Ptr, _Count);
 }
 
 internal static void SwapRangeWithTag(std.hz *left, std.hz *right, std.bg tag)
@@ -479,7 +476,7 @@ internal static void ConstructFromAllocator(std.ic *a, std.hz *allocator)
 
 internal static KeyValue *AssignString(KeyValue *a, KeyValue *_Right)
 {
-return fhs(a, _Right, 0u, uint.MaxValue);
+return StringAssign(a, _Right, 0u, uint.MaxValue);
 }
 
 /// <summary>
@@ -489,7 +486,7 @@ internal static KeyValue *AssignStringIfDifferent(KeyValue *a, KeyValue *_Right)
 {
 if (a != _Right)
 {
-fhs(a, _Right, 0u, uint.MaxValue);
+StringAssign(a, _Right, 0u, uint.MaxValue);
 }
 return a;
 }
@@ -501,14 +498,14 @@ return a;
 }
 
 /// <summary>
-/// Same rule as FreeIfAllocated: fue is called only for a non-zero block word at offset 4.
+/// Same rule as FreeIfAllocated: ReleaseSharedCount is called only for a non-zero block word at offset 4.
 /// </summary>
 internal static void ReleaseSharedCount(NotifyArg *a)
 {
-uint _Blksize = (uint)(*(int *)((byte *)a + 4));
-if (_Blksize != 0)
+uint countBlock = (uint)(*(int *)((byte *)a + 4));
+if (countBlock != 0)
 {
-fue(_Blksize);
+ReleaseSharedCount(countBlock);
 }
 }
 
@@ -518,10 +515,10 @@ fue(_Blksize);
 [return: MarshalAs(UnmanagedType.U1)]
 internal static bool ReleaseValidationInfo(q.ServerStub *a, boost.agp *requestValidationInfo)
 {
-uint _Blksize = (uint)(*(int *)((byte *)requestValidationInfo + 4));
-if (_Blksize != 0)
+uint countBlock = (uint)(*(int *)((byte *)requestValidationInfo + 4));
+if (countBlock != 0)
 {
-fue(_Blksize);
+ReleaseSharedCount(countBlock);
 }
 return true;
 }
@@ -543,28 +540,28 @@ return false;
 
 internal static void ReleaseRequest(q.ServerStub *a, AioNativeStruct *request, RequestPriority priority)
 {
-uint _Blksize = (uint)(*(int *)((byte *)request + 4));
-if (_Blksize != 0)
+uint countBlock = (uint)(*(int *)((byte *)request + 4));
+if (countBlock != 0)
 {
-fue(_Blksize);
+ReleaseSharedCount(countBlock);
 }
 }
 
 internal static void ReleaseAesCount(boost.aes *a)
 {
-uint _Blksize = (uint)(*(int *)((byte *)a + 4));
-if (_Blksize != 0)
+uint countBlock = (uint)(*(int *)((byte *)a + 4));
+if (countBlock != 0)
 {
-fue(_Blksize);
+ReleaseSharedCount(countBlock);
 }
 }
 
 internal static void ReleaseAmeCount(boost.ame *a)
 {
-uint _Blksize = (uint)(*(int *)((byte *)a + 4));
-if (_Blksize != 0)
+uint countBlock = (uint)(*(int *)((byte *)a + 4));
+if (countBlock != 0)
 {
-fue(_Blksize);
+ReleaseSharedCount(countBlock);
 }
 }
 
@@ -597,10 +594,10 @@ throw new System.TimeoutException(message);
 
 internal static void ReleaseAmfCount(ServerHandle *a)
 {
-uint _Blksize = (uint)(*(int *)((byte *)a + 4));
-if (_Blksize != 0)
+uint countBlock = (uint)(*(int *)((byte *)a + 4));
+if (countBlock != 0)
 {
-fue(_Blksize);
+ReleaseSharedCount(countBlock);
 }
 }
 
@@ -611,12 +608,12 @@ FreeWaiterHandle((GcHandleBox *)a);
 
 internal static void DestroySlotBase(boost.signals2.slot_base *a)
 {
-jos((HandleRange *)a);
+Destruct((HandleRange *)a);
 }
 
 internal static void DestroyAmh(ZeroHandleBase *a)
 {
-joq((SlotHolder *)a);
+Destruct((SlotHolder *)a);
 }
 
 [SecuritySafeCritical]
@@ -652,12 +649,12 @@ return a;
 
 internal static void DestroyAma(std.ama *a)
 {
-jow((std.amu *)a);
+Destruct((std.amu *)a);
 }
 
 internal static void DestroyAlv(std.alv *a)
 {
-jpa((std.amv *)a);
+Destruct((std.amv *)a);
 }
 
 /// <summary>
@@ -672,12 +669,12 @@ return a;
 
 internal static void DestroyAmn(SlotHolder *a)
 {
-joq(a);
+Destruct(a);
 }
 
 internal static void DestroyAek(HandleRange *a)
 {
-jos(a);
+Destruct(a);
 }
 
 /// <summary>
@@ -688,12 +685,11 @@ jos(a);
 internal static boost.ame *AssignAmeFromAme(boost.ame *a, boost.ame *r)
 {
 *(int *)a = *(int *)r;
-int tmp_1 = (int)((byte *)a + 4);
-int tmp = *(int *)((byte *)r + 4);
-*(int *)tmp_1 = tmp;
-if (tmp != 0)
+int countBlock = *(int *)((byte *)r + 4);
+*(int *)((byte *)a + 4) = countBlock;
+if (countBlock != 0)
 {
-fqb(tmp + 4, 1, std.memory_order.memory_order_relaxed);
+AtomicFetchAdd(countBlock + 4, 1, std.memory_order.memory_order_relaxed);
 }
 return a;
 }
@@ -713,12 +709,11 @@ return a;
 internal static boost.aes *AssignAesFromAes(boost.aes *a, boost.aes *r)
 {
 *(int *)a = *(int *)r;
-int tmp_1 = (int)((byte *)a + 4);
-int tmp = *(int *)((byte *)r + 4);
-*(int *)tmp_1 = tmp;
-if (tmp != 0)
+int countBlock = *(int *)((byte *)r + 4);
+*(int *)((byte *)a + 4) = countBlock;
+if (countBlock != 0)
 {
-fqb(tmp + 4, 1, std.memory_order.memory_order_relaxed);
+AtomicFetchAdd(countBlock + 4, 1, std.memory_order.memory_order_relaxed);
 }
 return a;
 }
@@ -730,12 +725,12 @@ return (std.amo *)((byte *)a + 16);
 
 internal static void DestroyAmu(std.amu *a)
 {
-jow(a);
+Destruct(a);
 }
 
 internal static void DestroyAmv(std.amv *a)
 {
-jpa(a);
+Destruct(a);
 }
 
 internal static std.amv *ResetAmvLink(std.amv *a)
@@ -745,22 +740,22 @@ return a;
 }
 
 /// <summary>
-/// The count block is handed to fue first, and only then may the 8-byte object itself be deleted,
+/// The count block is handed to ReleaseSharedCount first, and only then may the 8-byte object itself be deleted,
 /// because deleting frees the memory that holds the block pointer. When bit 0 of flags is set, the
 /// returned pointer is no longer usable.
 /// </summary>
 internal static void *ReleaseAipAndFree(boost.aip *a, uint flags)
 {
-uint _Blksize = (uint)(*(int *)((byte *)a + 4));
-if (_Blksize != 0)
+uint countBlock = (uint)(*(int *)((byte *)a + 4));
+if (countBlock != 0)
 {
-fue(_Blksize);
+ReleaseSharedCount(countBlock);
 }
 if ((flags & 1u) != 0u)
 {
-delete((void *)a, 8u);
+delete(a, 8u);
 }
-return (void *)a;
+return a;
 }
 
 internal static void LeaveCriticalSectionGuard(boost.signals2.detail.zp *a)
@@ -770,7 +765,7 @@ LeaveCriticalSection((boost.signals2.critical_section *)(*(int *)a));
 
 internal static void *AsVoidPointerAmv(std.amv *a)
 {
-return (void *)a;
+return a;
 }
 
 /// <summary>
@@ -789,7 +784,7 @@ return (std.amy *)(*(int *)((byte *)a + 36));
 [return: MarshalAs(UnmanagedType.U1)]
 internal static bool IsAmvTargetNull(std.amv *a)
 {
-return (*(int *)((byte *)a + 36) == 0) ? true : false;
+return *(int *)((byte *)a + 36) == 0;
 }
 
 /// <summary>
@@ -802,10 +797,10 @@ return (boost.detail.function.ana *)(*(int *)a & -2);
 
 internal static void ReleaseAnbCount(SharedCountRef *a)
 {
-uint _Blksize = (uint)(*(int *)((byte *)a + 4));
-if (_Blksize != 0)
+uint countBlock = (uint)(*(int *)((byte *)a + 4));
+if (countBlock != 0)
 {
-fue(_Blksize);
+ReleaseSharedCount(countBlock);
 }
 }
 
@@ -839,13 +834,13 @@ return (std.anc *)(*(int *)((byte *)a + 36));
 [return: MarshalAs(UnmanagedType.U1)]
 internal static bool IsAmuSelf(std.amu *a)
 {
-return (*(int *)((byte *)a + 36) == (int)((byte *)a)) ? true : false;
+return *(int *)((byte *)a + 36) == (int)((byte *)a);
 }
 
 [return: MarshalAs(UnmanagedType.U1)]
 internal static bool IsAmuTargetNull(std.amu *a)
 {
-return (*(int *)((byte *)a + 36) == 0) ? true : false;
+return *(int *)((byte *)a + 36) == 0;
 }
 
 /// <summary>
@@ -854,7 +849,7 @@ return (*(int *)((byte *)a + 36) == 0) ? true : false;
 [return: MarshalAs(UnmanagedType.U1)]
 internal static bool IsAmvSelf(std.amv *a)
 {
-return (*(int *)((byte *)a + 36) == (int)((byte *)a)) ? true : false;
+return *(int *)((byte *)a + 36) == (int)((byte *)a);
 }
 
 /// <summary>
@@ -862,37 +857,37 @@ return (*(int *)((byte *)a + 36) == (int)((byte *)a)) ? true : false;
 /// </summary>
 internal static void CopyKeyValue(AniTag *a, KeyValuePair *key)
 {
-KeyValuePair *tmp = (KeyValuePair *)((byte *)a + 36);
-*(int *)tmp = *(int *)key;
-AssignOptionalFrom((OptionalIntSlot *)((byte *)tmp + 4), (OptionalIntSlot *)((byte *)key + 4));
+KeyValuePair *target = (KeyValuePair *)((byte *)a + 36);
+*(int *)target = *(int *)key;
+AssignOptionalFrom((OptionalIntSlot *)((byte *)target + 4), (OptionalIntSlot *)((byte *)key + 4));
 }
 
 internal static void ReleaseAnjCount(PtrHolder *a)
 {
-uint _Blksize = (uint)(*(int *)((byte *)a + 4));
-if (_Blksize != 0)
+uint countBlock = (uint)(*(int *)((byte *)a + 4));
+if (countBlock != 0)
 {
-fue(_Blksize);
+ReleaseSharedCount(countBlock);
 }
 }
 
 internal static void ReleaseXxCount(boost.xx *a)
 {
-uint _Blksize = (uint)(*(int *)((byte *)a + 4));
-if (_Blksize != 0)
+uint countBlock = (uint)(*(int *)((byte *)a + 4));
+if (countBlock != 0)
 {
-fue(_Blksize);
+ReleaseSharedCount(countBlock);
 }
 }
 
 internal static void *AsVoidPointerAmu(std.amu *a)
 {
-return (void *)a;
+return a;
 }
 
 internal static void *AsVoidPointerAmvAlt(std.amv *a)
 {
-return (void *)a;
+return a;
 }
 
 internal static NodeBase *ResetAnoToNull(NodeBase *a)
@@ -950,7 +945,7 @@ if (*(byte *)flag != 0)
 [System.Runtime.CompilerServices.SpecialName]
 internal static boost.signals2.slot_base *AssignSlotBase(boost.signals2.slot_base *a, boost.signals2.slot_base *other)
 {
-jrq((HandleRange *)a, (HandleRange *)other);
+AssignHandleRange((HandleRange *)a, (HandleRange *)other);
 return a;
 }
 
@@ -985,12 +980,11 @@ return a;
 internal static boost.xx *AssignXxFromXx(boost.xx *a, boost.xx *r)
 {
 *(int *)a = *(int *)r;
-int tmp_1 = (int)((byte *)a + 4);
-int tmp = *(int *)((byte *)r + 4);
-*(int *)tmp_1 = tmp;
-if (tmp != 0)
+int countBlock = *(int *)((byte *)r + 4);
+*(int *)((byte *)a + 4) = countBlock;
+if (countBlock != 0)
 {
-fqb(tmp + 4, 1, std.memory_order.memory_order_relaxed);
+AtomicFetchAdd(countBlock + 4, 1, std.memory_order.memory_order_relaxed);
 }
 return a;
 }
@@ -998,7 +992,7 @@ return a;
 [return: MarshalAs(UnmanagedType.U1)]
 internal static bool IsSharedCountUnique(SharedPointerPair *a)
 {
-return kpw((boost.detail.shared_count *)((byte *)a + 4));
+return IsCountUnique((boost.detail.shared_count *)((byte *)a + 4));
 }
 
 /// <summary>
@@ -1024,13 +1018,13 @@ return a;
 [return: MarshalAs(UnmanagedType.U1)]
 internal static bool NotEqualAlh(NodeCount *a, NodeCount *_Right)
 {
-return (((*(int *)a == *(int *)_Right) ? 1 : 0) == 0) ? true : false;
+return *(int *)a != *(int *)_Right;
 }
 
 [return: MarshalAs(UnmanagedType.U1)]
 internal static bool EqualAlh(NodeCount *a, NodeCount *_Right)
 {
-return (*(int *)a == *(int *)_Right) ? true : false;
+return *(int *)a == *(int *)_Right;
 }
 
 internal static NodeCount *ResetAlhToNull(NodeCount *a)
@@ -1058,14 +1052,14 @@ return (TreeNode2 **)(*(int *)((byte *)a + 4));
 }
 
 /// <summary>
-/// Returns true only when jtb is false in both argument orders, so two equivalent keys give true
+/// Returns true only when KeyLess is false in both argument orders, so two equivalent keys give true
 /// and any ordered pair gives false.
 /// </summary>
 [return: MarshalAs(UnmanagedType.U1)]
-internal static bool CompareKeysLess(AnhTag *a, KeyValuePair *arg1, KeyValuePair *arg2)
+internal static bool AreKeysEquivalent(AnhTag *a, KeyValuePair *arg1, KeyValuePair *arg2)
 {
-AnhTag *tmp = (AnhTag *)((byte *)a + 20);
-return jtb((SignalImpl *)tmp, arg1, arg2) ? false : (!jtb((SignalImpl *)tmp, arg2, arg1) ? true : false);
+SignalImpl *compare = (SignalImpl *)((byte *)a + 20);
+return !KeyLess(compare, arg1, arg2) && !KeyLess(compare, arg2, arg1);
 }
 
 internal static NodeLinkHolder *AssignAnvFromAnh(AnhTag *a, NodeLinkHolder *b)
@@ -1081,31 +1075,31 @@ return a;
 }
 
 /// <summary>
-/// The first word is zeroed before jun runs, so jun always starts from an empty target word.
+/// The first word is zeroed before AssignFunction runs, so AssignFunction always starts from an empty target word.
 /// </summary>
 [System.Runtime.CompilerServices.SpecialName]
 internal static ZeroHandleBase *AssignAmhFromAmh(ZeroHandleBase *a, ZeroHandleBase *f)
 {
 *(int *)a = 0;
-jun((SlotHolder *)a, (SlotHolder *)f);
+AssignFunction((SlotHolder *)a, (SlotHolder *)f);
 return a;
 }
 
 internal static void ReleaseAnkCount(AnkTag *a)
 {
-uint _Blksize = (uint)(*(int *)((byte *)a + 4));
-if (_Blksize != 0)
+uint countBlock = (uint)(*(int *)((byte *)a + 4));
+if (countBlock != 0)
 {
-fue(_Blksize);
+ReleaseSharedCount(countBlock);
 }
 }
 
 internal static void ReleaseYqCount(boost.yq *a)
 {
-uint _Blksize = (uint)(*(int *)((byte *)a + 4));
-if (_Blksize != 0)
+uint countBlock = (uint)(*(int *)((byte *)a + 4));
+if (countBlock != 0)
 {
-fue(_Blksize);
+ReleaseSharedCount(countBlock);
 }
 }
 
@@ -1132,12 +1126,11 @@ return a;
 internal static boost.yq *AssignYqFromYq(boost.yq *a, boost.yq *r)
 {
 *(int *)a = *(int *)r;
-int tmp_1 = (int)((byte *)a + 4);
-int tmp = *(int *)((byte *)r + 4);
-*(int *)tmp_1 = tmp;
-if (tmp != 0)
+int countBlock = *(int *)((byte *)r + 4);
+*(int *)((byte *)a + 4) = countBlock;
+if (countBlock != 0)
 {
-fqb(tmp + 4, 1, std.memory_order.memory_order_relaxed);
+AtomicFetchAdd(countBlock + 4, 1, std.memory_order.memory_order_relaxed);
 }
 return a;
 }
@@ -1209,7 +1202,7 @@ return a;
 
 internal static void DeallocateAobBuffer(NodeRef *a, TreeNode2 *_Ptr, uint _Count)
 {
-fiu((void *)_Ptr, _Count, 32u);
+DeallocateElements(_Ptr, _Count, 32u);
 }
 
 internal static uint *GetAntSizeRef(NodeCore *a)
@@ -1293,13 +1286,13 @@ return a;
 [return: MarshalAs(UnmanagedType.U1)]
 internal static bool NotEqualAlg(NodeCursor *a, NodeCursor *_Right)
 {
-return (((*(int *)a == *(int *)_Right) ? 1 : 0) == 0) ? true : false;
+return *(int *)a != *(int *)_Right;
 }
 
 [return: MarshalAs(UnmanagedType.U1)]
 internal static bool EqualAlg(NodeCursor *a, NodeCursor *_Right)
 {
-return (*(int *)a == *(int *)_Right) ? true : false;
+return *(int *)a == *(int *)_Right;
 }
 
 internal static NodeHeadRef *AssignAljFromAlg(NodeCursor *a, NodeHeadRef *b)

@@ -76,7 +76,7 @@ internal partial class Module1
     internal static unsafe int* AsIntPointer(boost.optional_detail.OptionalRawSlot* self) => (int*)self;
     internal static unsafe int* AsIntPointerAlt(boost.optional_detail.OptionalRawSlot* self) => (int*)self;
 
-    internal static unsafe void* AsVoidPointer(boost.optional_detail.OptionalRawSlot* self) => (void*)self;
+    internal static unsafe void* AsVoidPointer(boost.optional_detail.OptionalRawSlot* self) => self;
 
     internal static unsafe std._Container_base0* NullContainerBase(std._Iterator_base0* self) => null;
 
@@ -352,13 +352,12 @@ internal partial class Module1
 
     internal static unsafe void FreeLongBuffer(std.LongAllocator* allocator, long* _Ptr, uint _Count)
     {
-        DeallocateElements((void*)_Ptr, _Count, 8u);
+        DeallocateElements(_Ptr, _Count, 8u);
     }
 
     internal static unsafe long* AllocateLongBuffer(std.LongAllocator* allocator, uint _Count)
     {
-        var buffer = AllocateElements(_Count, 8u, true);
-        return (long*)buffer;
+        return (long*)AllocateElements(_Count, 8u, true);
     }
 
     internal static unsafe long** GetPointerSlotNext(std.PointerSlots* slots) => (long**)((nint)slots + 4);
@@ -443,7 +442,7 @@ internal partial class Module1
 
     internal static unsafe void FreeNodeBuffer(std.NodeAllocator* allocator, boost.NodePointer* _Ptr, uint _Count)
     {
-        DeallocateElements((void*)_Ptr, _Count, 8u);
+        DeallocateElements(_Ptr, _Count, 8u);
     }
 
     internal static unsafe boost.NodePointer** GetNodeSlotEnd(std.NodeVectorSlots* slots) => (boost.NodePointer**)((nint)slots + 8);
@@ -493,13 +492,12 @@ internal partial class Module1
 
     internal static unsafe long* AllocateLongs(std.LongAllocatorRef* allocator, uint _Count)
     {
-        var buffer = AllocateElements(_Count, 8u, true);
-        return (long*)buffer;
+        return (long*)AllocateElements(_Count, 8u, true);
     }
 
     internal static unsafe void FreeLongs(std.LongAllocatorRef* allocator, long* _Ptr, uint _Count)
     {
-        DeallocateElements((void*)_Ptr, _Count, 8u);
+        DeallocateElements(_Ptr, _Count, 8u);
     }
 
     [System.Runtime.CompilerServices.SpecialName]
@@ -509,7 +507,7 @@ internal partial class Module1
 
     internal static unsafe void FreeNodes(std.NodeAllocatorRef* allocator, boost.NodePointer* _Ptr, uint _Count)
     {
-        DeallocateElements((void*)_Ptr, _Count, 8u);
+        DeallocateElements(_Ptr, _Count, 8u);
     }
 
     internal static unsafe uint GetMaxAllocatorCount(std.LongAllocatorRef* _Al) => 536870911u;
@@ -584,7 +582,7 @@ internal partial class Module1
     {
         // The byte count is truncated to 32 bits, which matches the 536870911-element cap.
         var byteCount = (uint)(int)((nint)_Last - (nint)_First);
-        memmove((void*)_Ptr, (void*)_First, byteCount);
+        memmove(_Ptr, _First, byteCount);
         return (long*)((int)byteCount + (nint)_Ptr);
     }
 
@@ -668,7 +666,7 @@ internal partial class Module1
     internal static unsafe long* MoveLongRange(long* _First, long* _Last, long* _Dest, std.LongAllocator* _Al)
     {
         var byteCount = (uint)(int)((nint)_Last - (nint)_First);
-        memmove((void*)_Dest, (void*)_First, byteCount);
+        memmove(_Dest, _First, byteCount);
         return (long*)((int)byteCount + (nint)_Dest);
     }
 
@@ -799,7 +797,7 @@ internal partial class Module1
     internal static unsafe long* MoveLongRangeAlt(long* _First, long* _Last, long* _Dest, std.LongAllocator* _Al)
     {
         var byteCount = (uint)(int)((nint)_Last - (nint)_First);
-        memmove((void*)_Dest, (void*)_First, byteCount);
+        memmove(_Dest, _First, byteCount);
         return (long*)((int)byteCount + (nint)_Dest);
     }
 
@@ -826,7 +824,7 @@ internal partial class Module1
     internal static unsafe long* MoveLongRangeThird(long* _First, long* _Last, long* _Dest, std.LongAllocator* _Al)
     {
         var byteCount = (uint)(int)((nint)_Last - (nint)_First);
-        memmove((void*)_Dest, (void*)_First, byteCount);
+        memmove(_Dest, _First, byteCount);
         return (long*)((int)byteCount + (nint)_Dest);
     }
 
@@ -898,8 +896,7 @@ internal partial class Module1
     [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
     internal static unsafe bool IsKeyLess(std.TreeMap* tree, std.KeyValue* _Left, std.KeyValue* _Right)
     {
-        var comparison = CompareKeys(_Left, _Right);
-        return comparison < 0;
+        return CompareKeys(_Left, _Right) < 0;
     }
 
     internal static unsafe std._Really_trivial_ptr_iterator_tag* ReturnIteratorTag(std._Really_trivial_ptr_iterator_tag* tag, long** first, long** last) => tag;
@@ -907,7 +904,7 @@ internal partial class Module1
     internal static unsafe long* MoveLongRangeFourth(long* _First, long* _Last, long* _Dest, std.LongAllocator* allocator, std._Really_trivial_ptr_iterator_tag iteratorTag, std.MoveRangeTag moveTag)
     {
         var byteCount = (uint)(int)((nint)_Last - (nint)_First);
-        memmove((void*)_Dest, (void*)_First, byteCount);
+        memmove(_Dest, _First, byteCount);
         return (long*)((int)byteCount + (nint)_Dest);
     }
 
@@ -927,7 +924,7 @@ internal partial class Module1
     internal static unsafe long* MoveLongRangeFifth(long* _First, long* _Last, long* _Dest, std.LongAllocator* allocator, std._Really_trivial_ptr_iterator_tag iteratorTag, std.MoveRangeTag moveTag)
     {
         var byteCount = (uint)(int)((nint)_Last - (nint)_First);
-        memmove((void*)_Dest, (void*)_First, byteCount);
+        memmove(_Dest, _First, byteCount);
         return (long*)((int)byteCount + (nint)_Dest);
     }
 
@@ -974,7 +971,7 @@ internal partial class Module1
     internal static unsafe void FreeTreeNode(std.TreeMap* tree, std.TreeNode* _Newnode)
     {
         DestroyNodeValue((std.NodeValue*)((nint)_Newnode + 16), 0u);
-        DeallocateElements((void*)_Newnode, 1u, 72u);
+        DeallocateElements(_Newnode, 1u, 72u);
     }
 
     internal static unsafe std.NodeHolder* ResetNodeCount(std.NodeHolder* holder)
@@ -986,7 +983,7 @@ internal partial class Module1
     internal static unsafe long* MoveLongRangeSixth(long* _First, long* _Last, long* _Dest)
     {
         var byteCount = (uint)(int)((nint)_Last - (nint)_First);
-        memmove((void*)_Dest, (void*)_First, byteCount);
+        memmove(_Dest, _First, byteCount);
         return (long*)((int)byteCount + (nint)_Dest);
     }
 
@@ -1001,7 +998,7 @@ internal partial class Module1
     internal static unsafe long* MoveLongRangeSeventh(long* _First, long* _Last, long* _Dest)
     {
         var byteCount = (uint)(int)((nint)_Last - (nint)_First);
-        memmove((void*)_Dest, (void*)_First, byteCount);
+        memmove(_Dest, _First, byteCount);
         return (long*)((int)byteCount + (nint)_Dest);
     }
 

@@ -106,7 +106,7 @@ namespace ObleTor.Clients.Windows.Wrappers
             isForcedSync = values["isForcedSync"] != null && (bool)values["isForcedSync"];
             allowNonOwnerToManage = values["allowNonOwnerToManage"] != null && (bool)values["allowNonOwnerToManage"];
             Owner = (string)values["owner"] ?? store.Application.Settings.UserName;
-            Size = values["size"] == null ? (long?)null : (long)values["size"];
+            Size = values["size"] == null ? null : (long)values["size"];
             bool onDevice;
             isOnDevice = store.Application.Settings.OnDeviceLibraries.TryGetValue(Id, out onDevice) && onDevice;
             var users = store.FetchUsers("");

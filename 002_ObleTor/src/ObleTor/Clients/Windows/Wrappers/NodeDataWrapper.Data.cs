@@ -119,7 +119,7 @@ namespace ObleTor.Clients.Windows.Wrappers
 
         public DateTime? DownloadedTime
         {
-            get { return File.Exists(HashPath) ? File.GetLastWriteTimeUtc(HashPath) : (DateTime?)null; }
+            get { return File.Exists(HashPath) ? File.GetLastWriteTimeUtc(HashPath) : null; }
         }
 
         public void Write(byte[] content)

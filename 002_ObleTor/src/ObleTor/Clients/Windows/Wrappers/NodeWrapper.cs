@@ -65,7 +65,7 @@ namespace ObleTor.Clients.Windows.Wrappers
 
         private void RefreshChildrenIfPresent()
         {
-            NodeListWrapper childrenObject = null;
+            NodeListWrapper childrenObject;
             // The children reference must be assigned before this runs, or TryGetTarget is called
             // on null.
             if (this.children.TryGetTarget(out childrenObject))
