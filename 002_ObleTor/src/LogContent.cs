@@ -62,6 +62,6 @@ internal static class LogContent
         }
         if (level < threshold)
             return;
-        LogManager.GetLogger(channelName).Log(j.LevelMapper.MapLevel(level), format, args);
+        LogManager.GetLogger(channelName).Log(ObleTor.Clients.Windows.Cli.LevelMapper.MapLevel(level), format, args);
     }
 }

@@ -1,6 +1,6 @@
 using NLog;
 
-namespace j
+namespace ObleTor.Clients.Windows.Cli
 {
     class LevelMapper
     {
