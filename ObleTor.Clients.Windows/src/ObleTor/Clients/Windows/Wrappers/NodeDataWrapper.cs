@@ -49,10 +49,10 @@ namespace ObleTor.Clients.Windows.Wrappers
         }
 
         [HandleProcessCorruptedStateExceptions()]
-        protected virtual void Dispose(bool A_0)
+        protected virtual void Dispose(bool disposing)
         {
-            // The handle is released only when A_0 is true; a call with false releases nothing.
-            if (A_0)
+            // The handle is released only when disposing is true; a call with false releases nothing.
+            if (disposing)
             {
                 ((IDisposable)nodeDataHandle).Dispose();
             }
