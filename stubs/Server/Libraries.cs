@@ -21,7 +21,7 @@ namespace ObleTor.StubServer
                 if (user == null)
                     return Unauthorized();
                 return Results.Json(store.Read(s => new JsonArray(s["libraries"].AsArray()
-                    .Where(l => CanSee(s, l, user)).Select(l => (JsonNode)WithSize(store, l)).ToArray())));
+                    .Where(l => CanSee(s, l, user)).Select(l => WithSize(store, l)).ToArray())));
             });
             app.MapGet("/api/libraries/{id:long}/contents", (HttpContext context, long id) =>
             {
