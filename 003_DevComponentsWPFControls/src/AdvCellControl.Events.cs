@@ -81,7 +81,7 @@ namespace DevComponents.WPF.Controls
                 // A failed Focus call, for example during layout, is retried later on the
                 // dispatcher.
                 if (!Focus())
-                    Dispatcher.BeginInvoke((Func<bool>)((this).Focus));
+                    Dispatcher.BeginInvoke(Focus);
             }
             else if (!IsKeyboardFocusWithin)
             {

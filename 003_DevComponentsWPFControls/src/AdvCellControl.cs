@@ -80,7 +80,7 @@ namespace DevComponents.WPF.Controls
                                           new UIPropertyMetadata(BeginEditTriggerMode.ClickOrKeyDownSelected));
 
         private static readonly DependencyPropertyKey _CellDefinitionPropertyKey = DependencyProperty.RegisterReadOnly("CellDefinition", typeof(ColumnDefinition), typeof(AdvCellControl),
-                                          new UIPropertyMetadata((PropertyChangedCallback)null));
+                                          new UIPropertyMetadata(null));
 
         /// <summary>
         ///  Provides access to the <see cref="AdvCellControl.CellDefinition"/> property.
@@ -90,12 +90,12 @@ namespace DevComponents.WPF.Controls
         /// <summary>
         ///  Provides access to the <see cref="AdvCellControl.EditTemplate"/> property.
         /// </summary>
-        public static readonly DependencyProperty EditTemplateProperty = DependencyProperty.Register("EditTemplate", typeof(ControlTemplate), typeof(AdvCellControl), new PropertyMetadata((PropertyChangedCallback)null));
+        public static readonly DependencyProperty EditTemplateProperty = DependencyProperty.Register("EditTemplate", typeof(ControlTemplate), typeof(AdvCellControl), new PropertyMetadata(null));
 
         /// <summary>
         ///  Provides access to the <see cref="AdvCellControl.EditorStyle"/> property.
         /// </summary>
-        public static readonly DependencyProperty EditorStyleProperty = DependencyProperty.Register("EditorStyle", typeof(Style), typeof(AdvCellControl), new UIPropertyMetadata((PropertyChangedCallback)null));
+        public static readonly DependencyProperty EditorStyleProperty = DependencyProperty.Register("EditorStyle", typeof(Style), typeof(AdvCellControl), new UIPropertyMetadata(null));
 
         private static readonly DependencyPropertyKey _IsDirtyPropertyKey = DependencyProperty.RegisterReadOnly("IsDirty", typeof(bool), typeof(AdvCellControl),
                                            new UIPropertyMetadata(false, (s, e) => ((AdvCellControl)s).HandleIsDirtyChanged()));
@@ -479,11 +479,11 @@ namespace DevComponents.WPF.Controls
                 Editor.EndEdit(EditEndingAction.Commit);
                 // Re-entry for GotFocus mode is deferred to ContextIdle so focus has settled after
                 // EndEdit before the cell checks whether it still holds focus.
-                Dispatcher.BeginInvoke((Action)(() =>
+                Dispatcher.BeginInvoke(() =>
                 {
                     if (IsKeyboardFocusWithin && (BeginEditTriggerMode == BeginEditTriggerMode.GotFocus))
                         BeginEdit();
-                }), DispatcherPriority.ContextIdle);
+                }, DispatcherPriority.ContextIdle);
             }
             else
             {
@@ -829,7 +829,7 @@ namespace DevComponents.WPF.Controls
                 if (IsEditable && (BeginEditTriggerMode == BeginEditTriggerMode.GotFocus))
                     BeginEdit();
                 else if (IsEditable && !Editor.IsKeyboardFocusWithin)
-                    Dispatcher.BeginInvoke(((Action)Editor.SetFocusInternal), DispatcherPriority.ContextIdle);
+                    Dispatcher.BeginInvoke(Editor.SetFocusInternal, DispatcherPriority.ContextIdle);
             }
             else if (!Editor.IsDialogWindowOpen && !this.IsContextMenuOpenWithin())
             {

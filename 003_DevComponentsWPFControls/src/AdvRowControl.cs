@@ -1116,7 +1116,7 @@ namespace DevComponents.WPF.Controls
                 }
 
                 if (Focus() == false)
-                    Dispatcher.BeginInvoke((Func<bool>) Focus);
+                    Dispatcher.BeginInvoke(Focus);
             }
             else
             {
@@ -1169,7 +1169,7 @@ namespace DevComponents.WPF.Controls
             Keyboard.Focus(cell);
 
             if (cell.IsKeyboardFocusWithin == false)
-                Dispatcher.BeginInvoke((Func<IInputElement, IInputElement>) Keyboard.Focus, cell);
+                Dispatcher.BeginInvoke(Keyboard.Focus, cell);
 
             Dispatcher.BeginInvoke(
                 (Func<ColumnDefinition, double>) ParentTable.BringIntoView,
@@ -1520,7 +1520,7 @@ namespace DevComponents.WPF.Controls
 
             if (e.Handled == false && IsKeyboardFocusWithin == false)
                 if (Focus() == false)
-                    Dispatcher.BeginInvoke((Func<bool>)Focus);
+                    Dispatcher.BeginInvoke(Focus);
 
             e.Handled |= DoSelectByClick();
         }
@@ -1728,7 +1728,7 @@ namespace DevComponents.WPF.Controls
                     if (cell != null)
                     {
                         if (cell.Focus() == false)
-                            Dispatcher.BeginInvoke((Func<bool>)cell.Focus);
+                            Dispatcher.BeginInvoke(cell.Focus);
                     }
                 }
             }
@@ -2195,7 +2195,7 @@ namespace DevComponents.WPF.Controls
                     scrollAmount *= sv.ViewportHeight / viewportHeight;
 
                 _PivotRow.Dispatcher.SchedualInvoke(TimeSpan.FromMilliseconds(40),
-                    (Action<double>)sv.ScrollToVerticalOffset, sv.VerticalOffset + scrollAmount);
+                    sv.ScrollToVerticalOffset, sv.VerticalOffset + scrollAmount);
             }
         }
 

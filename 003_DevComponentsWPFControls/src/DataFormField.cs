@@ -473,12 +473,12 @@ namespace DevComponents.WPF.Controls
                     }
                     // Else: some value editors (such as lists) will use Esc to close the Popup
                     // without data being pushed back into the bindings, so first update the bindings ourselves
-                    Dispatcher.BeginInvoke((Action)(() =>
+                    Dispatcher.BeginInvoke(() =>
                     {
                         _Editor.ClearPendingChanges();
                         if (_Editor.IsEditing)
                             _Editor.SetFocusInternal(); // ensure focus is kept on the editing control
-                    }), DispatcherPriority.ContextIdle);
+                    }, DispatcherPriority.ContextIdle);
 
                     break;
             }
@@ -508,7 +508,7 @@ namespace DevComponents.WPF.Controls
             // pushed. When the parent's type is a value type, writing the child changes only a
             // copy, so the parent value must be written back to its own source as well. For a
             // field with no parent, the method returns before that step.
-            Dispatcher.BeginInvoke((Action)(() =>
+            Dispatcher.BeginInvoke(() =>
             {
                 // When ParentField is null this reads ParentForm.DataType, so ParentForm must be
                 // set by the time this runs.
@@ -519,7 +519,7 @@ namespace DevComponents.WPF.Controls
                 BindingExpression parentBinding = ParentField.GetBindingExpression(ValueProperty);
                 if (parentBinding != null)
                     parentBinding.UpdateSource();
-            }), DispatcherPriority.ContextIdle);
+            }, DispatcherPriority.ContextIdle);
         }
 
         /// <summary>
@@ -668,14 +668,14 @@ namespace DevComponents.WPF.Controls
             // A sub-field changes part of its parent's value, so the parent's displayed text is
             // refreshed after the change has settled.
             if (HierarchyLevel > 0 && ParentField._Editor != null)
-                Dispatcher.BeginInvoke((Action)ParentField._Editor.InvalidateContentString, DispatcherPriority.ContextIdle);
+                Dispatcher.BeginInvoke(ParentField._Editor.InvalidateContentString, DispatcherPriority.ContextIdle);
 
             Type type = ParentField != null ? ParentField.PropertyType : ParentForm.DataType;
             // A parent type without change notification will not tell sibling bindings that the
             // value changed, so each sibling field re-reads its value from the source.
             if (ParentField != null && type.GetInterface("INotifyPropertyChanged") == null)
             {
-                Dispatcher.BeginInvoke((Action)(() =>
+                Dispatcher.BeginInvoke(() =>
                 {
                     foreach (object item in ParentField.Items)
                     {
@@ -686,7 +686,7 @@ namespace DevComponents.WPF.Controls
                         if (binding != null)
                             binding.UpdateTarget();
                     }
-                }));
+                });
             }
 
             OnPropertyValueChanged(oldValue, newValue);
@@ -699,7 +699,7 @@ namespace DevComponents.WPF.Controls
             // the sub-fields.
             if (!HasItems || newWidth == 0 || double.IsNaN(newWidth))
                 return;
-            Dispatcher.BeginInvoke((Action)(() => EnsureHeaderColumnWidths(GetSubFields(false).ToList(), this)));
+            Dispatcher.BeginInvoke(() => EnsureHeaderColumnWidths(GetSubFields(false).ToList(), this));
         }
 
         private void PrepareForProperty(string propertyName)
@@ -770,7 +770,7 @@ namespace DevComponents.WPF.Controls
             BindingOperations.SetBinding(this, ValueProperty, valueBinding);
 
             if (_Editor != null)
-                Dispatcher.BeginInvoke((Action)EnsureEditorProperties, DispatcherPriority.DataBind);
+                Dispatcher.BeginInvoke(EnsureEditorProperties, DispatcherPriority.DataBind);
         }
 
         private void WaitForParentData()

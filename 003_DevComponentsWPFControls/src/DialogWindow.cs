@@ -99,7 +99,7 @@ namespace DevComponents.WPF.Controls
         /// <value>The cancel button content.</value>
         public object CancelButtonContent
         {
-            get { return (object)GetValue(CancelButtonContentProperty); }
+            get { return GetValue(CancelButtonContentProperty); }
             set { SetValue(CancelButtonContentProperty, value); }
         }
 
@@ -157,7 +157,7 @@ namespace DevComponents.WPF.Controls
         /// <value>The ok button content.</value>
         public object OkButtonContent
         {
-            get { return (object)GetValue(OkButtonContentProperty); }
+            get { return GetValue(OkButtonContentProperty); }
             set { SetValue(OkButtonContentProperty, value); }
         }
 

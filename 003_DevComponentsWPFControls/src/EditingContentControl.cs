@@ -248,9 +248,9 @@ namespace DevComponents.WPF.Controls
         {
             // The flag is read and set before any work, so this block runs only once per control
             // even if the template is applied again.
-            bool flag = this._IsTemplateApplied;
+            bool wasTemplateApplied = this._IsTemplateApplied;
             this._IsTemplateApplied = true;
-            if (!flag)
+            if (!wasTemplateApplied)
             {
                 // Runs at Send priority after this call returns, so the inherited settings are
                 // applied once the template exists and before lower-priority layout or input work.
@@ -447,10 +447,10 @@ namespace DevComponents.WPF.Controls
             {
                 bindingExpression.UpdateTarget();
             }
-            BindingExpression expression2 = base.GetBindingExpression(ContentStringProperty);
-            if (expression2 != null)
+            BindingExpression contentStringExpression = base.GetBindingExpression(ContentStringProperty);
+            if (contentStringExpression != null)
             {
-                expression2.UpdateTarget();
+                contentStringExpression.UpdateTarget();
             }
         }
 
@@ -560,20 +560,20 @@ namespace DevComponents.WPF.Controls
                 if (bindingExpression != null)
                 {
                     object objToValidate = base.Content;
-                    bool flag1 = true;
+                    bool isValid = true;
                     foreach (ValidationRule rule in editorSettings.ValidationRules)
                     {
                         ValidationResult result = rule.Validate(objToValidate, CultureInfo.CurrentUICulture);
                         if (!result.IsValid)
                         {
-                            flag1 = false;
+                            isValid = false;
                             Validation.MarkInvalid(bindingExpression, new ValidationError(rule, bindingExpression, result.ErrorContent, null));
                             break;
                         }
                     }
                     // Only an existing error is cleared, so a fully valid run does not touch
                     // error-free bindings.
-                    if (flag1 && Validation.GetHasError(this))
+                    if (isValid && Validation.GetHasError(this))
                     {
                         Validation.ClearInvalid(bindingExpression);
                     }
@@ -834,28 +834,27 @@ namespace DevComponents.WPF.Controls
         private object GetContentBindingSourceValue()
         {
             BindingExpression bindingExpression = base.GetBindingExpression(ContentControl.ContentProperty);
-            BindingExpression bindingExpressionBase = bindingExpression;
-            if (((bindingExpressionBase == null) || (bindingExpression.DataItem == null)) || ((bindingExpressionBase.ParentBinding == null) || (bindingExpressionBase.ParentBinding.Path == null)))
+            if (((bindingExpression == null) || (bindingExpression.DataItem == null)) || ((bindingExpression.ParentBinding == null) || (bindingExpression.ParentBinding.Path == null)))
             {
                 return _UnknownValue;
             }
-            object obj2 = bindingExpressionBase.DataItem.GetPropertyValue(bindingExpressionBase.ParentBinding.Path.Path);
-            if (obj2 == null)
+            object sourceValue = bindingExpression.DataItem.GetPropertyValue(bindingExpression.ParentBinding.Path.Path);
+            if (sourceValue == null)
             {
                 return null;
             }
             System.Type propertyType = (this.EditorSettings != null) ? this.EditorSettings.PropertyType : null;
-            if (((propertyType == null) || propertyType.IsInstanceOfType(obj2)) || !(obj2 is IConvertible))
+            if (((propertyType == null) || propertyType.IsInstanceOfType(sourceValue)) || !(sourceValue is IConvertible))
             {
-                return obj2;
+                return sourceValue;
             }
             try
             {
-                return Convert.ChangeType(obj2, propertyType);
+                return Convert.ChangeType(sourceValue, propertyType);
             }
             catch
             {
-                return obj2;
+                return sourceValue;
             }
         }
 
@@ -868,29 +867,29 @@ namespace DevComponents.WPF.Controls
         /// </summary>
         private bool DetermineIsDirty(bool contentChanging, object newContent, string newContentString)
         {
-            bool flag = contentChanging;
+            bool isDirty = contentChanging;
             object contentBindingSourceValue = this.GetContentBindingSourceValue();
             if (contentBindingSourceValue != _UnknownValue)
             {
                 if (contentChanging)
                 {
-                    flag = !Equals(contentBindingSourceValue, newContent);
+                    isDirty = !Equals(contentBindingSourceValue, newContent);
                 }
                 else if (!string.IsNullOrEmpty(newContentString))
                 {
                     EditorSettings editorSettings = this.EditorSettings;
                     if ((editorSettings != null) && (editorSettings.ToStringValueConverter != null))
                     {
-                        string strB = editorSettings.ToStringValueConverter.Convert(contentBindingSourceValue, typeof(string), this, CultureInfo.CurrentUICulture) as string;
-                        flag = newContentString != strB;
+                        string sourceString = editorSettings.ToStringValueConverter.Convert(contentBindingSourceValue, typeof(string), this, CultureInfo.CurrentUICulture) as string;
+                        isDirty = newContentString != sourceString;
                     }
                 }
                 else
                 {
-                    flag = contentBindingSourceValue != null;
+                    isDirty = contentBindingSourceValue != null;
                 }
             }
-            return flag;
+            return isDirty;
         }
 
         private void EnsureInheritedEditorSettingsProperties(EditorSettings settings)
@@ -1056,8 +1055,8 @@ namespace DevComponents.WPF.Controls
                         // Content is given to the window, and read back from it, only when the
                         // settings did not bind the window's content. Otherwise the binding
                         // carries the value both ways.
-                        bool flag = ContentControl.ContentProperty.IsUnsetValue(window, true);
-                        if (flag)
+                        bool isContentUnset = ContentControl.ContentProperty.IsUnsetValue(window, true);
+                        if (isContentUnset)
                         {
                             window.Content = dataItem;
                         }
@@ -1074,12 +1073,12 @@ namespace DevComponents.WPF.Controls
                         if (!e.Handled)
                         {
                             this.IsEditing = true;
-                            bool? nullable1 = window.ShowDialog();
+                            bool? dialogResult = window.ShowDialog();
                             // Only an explicit true from DialogResult applies the result. Closing
                             // the window or cancelling leaves Content unchanged.
-                            if (nullable1.GetValueOrDefault() && nullable1.HasValue)
+                            if (dialogResult == true)
                             {
-                                if (flag)
+                                if (isContentUnset)
                                 {
                                     base.Content = window.Content;
                                 }
@@ -1144,12 +1143,12 @@ namespace DevComponents.WPF.Controls
         public static readonly DependencyProperty ContentStringProperty = DependencyProperty.Register("ContentString", typeof(object), typeof(EditingContentControl), new UIPropertyMetadata(null, delegate (DependencyObject s, DependencyPropertyChangedEventArgs e) {
             ((EditingContentControl) s).HandleContentStringChanged(e.NewValue);
         }));
-        public static readonly DependencyProperty DialogWindowTypeProperty = DependencyProperty.Register("DialogWindowType", typeof(System.Type), typeof(EditingContentControl), new PropertyMetadata((PropertyChangedCallback) null));
-        public static readonly DependencyProperty DropDownTemplateProperty = DependencyProperty.Register("DropDownTemplate", typeof(ControlTemplate), typeof(EditingContentControl), new UIPropertyMetadata((PropertyChangedCallback) null));
+        public static readonly DependencyProperty DialogWindowTypeProperty = DependencyProperty.Register("DialogWindowType", typeof(System.Type), typeof(EditingContentControl), new PropertyMetadata(null));
+        public static readonly DependencyProperty DropDownTemplateProperty = DependencyProperty.Register("DropDownTemplate", typeof(ControlTemplate), typeof(EditingContentControl), new UIPropertyMetadata(null));
         public static readonly DependencyProperty DropDownClosesOnClickProperty = DependencyProperty.Register("DropDownClosesOnClick", typeof(bool), typeof(EditingContentControl), new PropertyMetadata(true));
-        public static readonly DependencyProperty EditingTemplateProperty = DependencyProperty.Register("EditingTemplate", typeof(ControlTemplate), typeof(EditingContentControl), new UIPropertyMetadata((PropertyChangedCallback) null));
-        public static readonly DependencyProperty EditingBackgroundProperty = DependencyProperty.RegisterAttached("EditingBackground", typeof(Brush), typeof(EditingContentControl), new FrameworkPropertyMetadata((PropertyChangedCallback) null));
-        public static readonly DependencyProperty EditingBorderBrushProperty = DependencyProperty.RegisterAttached("EditingBorderBrush", typeof(Brush), typeof(EditingContentControl), new FrameworkPropertyMetadata((PropertyChangedCallback) null));
+        public static readonly DependencyProperty EditingTemplateProperty = DependencyProperty.Register("EditingTemplate", typeof(ControlTemplate), typeof(EditingContentControl), new UIPropertyMetadata(null));
+        public static readonly DependencyProperty EditingBackgroundProperty = DependencyProperty.RegisterAttached("EditingBackground", typeof(Brush), typeof(EditingContentControl), new FrameworkPropertyMetadata(null));
+        public static readonly DependencyProperty EditingBorderBrushProperty = DependencyProperty.RegisterAttached("EditingBorderBrush", typeof(Brush), typeof(EditingContentControl), new FrameworkPropertyMetadata(null));
         public static readonly DependencyProperty EditingBorderThicknessProperty = DependencyProperty.RegisterAttached("EditingBorderThickness", typeof(Thickness), typeof(EditingContentControl));
         public static readonly DependencyProperty EditorSettingsProperty = DependencyProperty.RegisterAttached("EditorSettings", typeof(EditorSettings), typeof(EditingContentControl), new UIPropertyMetadata(null, delegate (DependencyObject s, DependencyPropertyChangedEventArgs e) {
             EditingContentControl control = s as EditingContentControl;
@@ -1158,7 +1157,7 @@ namespace DevComponents.WPF.Controls
                 control.HandleSettingsChanged((EditorSettings) e.NewValue);
             }
         }));
-        public static readonly DependencyProperty InitialTextProperty = DependencyProperty.Register("InitialText", typeof(string), typeof(EditingContentControl), new UIPropertyMetadata((PropertyChangedCallback) null));
+        public static readonly DependencyProperty InitialTextProperty = DependencyProperty.Register("InitialText", typeof(string), typeof(EditingContentControl), new UIPropertyMetadata(null));
         public static readonly DependencyProperty IsButtonHighlightedOnMouseOverProperty = DependencyProperty.Register("IsButtonHighlightedOnMouseOver", typeof(bool), typeof(EditingContentControl), new UIPropertyMetadata(true));
         public static readonly DependencyProperty IsDialogWindowOpenProperty = DependencyProperty.Register("IsDialogWindowOpen", typeof(bool), typeof(EditingContentControl), new UIPropertyMetadata(false, delegate (DependencyObject s, DependencyPropertyChangedEventArgs e) {
             ((EditingContentControl) s).HandleIsDialogWindowOpenChanged((bool) e.NewValue);

@@ -280,8 +280,7 @@ namespace DevComponents.WPF.Controls
         }
         public double GetAvailableHeight()
         {
-            int logicalExtent;
-            return GetAvailableHeight(out logicalExtent);
+            return GetAvailableHeight(out _);
         }
         /// <summary>
         /// Pinned rows are left out because they are laid out apart from scrolled rows. Non-row
